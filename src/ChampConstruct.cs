@@ -457,7 +457,7 @@ public class ChampConstruct : MonoBehaviour {
         if (gm.svarka.project != null) {
 			Parts[] projectSlaveParts = gm.svarka.project.GetComponentsInChildren<Parts>();
 			for (int i = 0; i < projectSlaveParts.Length; i++) { //база
-				if (projectSlaveParts[i].partType == Parts.PartType.Body) {
+				if (projectSlaveParts[i].partType == Parts.PartType.Wheels) {
 					projectSlaveParts[i].gameObject.transform.parent = dropPointCenter;
 					gm.svarka.project.parent = projectSlaveParts[i].gameObject.transform;
 					projectSlaveParts[i].gameObject.transform.position = dropPointCenter.position;
@@ -467,7 +467,7 @@ public class ChampConstruct : MonoBehaviour {
 			Helpers.SetLayer(11, dropPointCenter);
 			float partSlots = (100f / (project.parts.Count - 1)) / 3f; //сектора по 33%
 			for (int p = 0; p < project.parts.Count; p++) { //цикл за эталонными частями
-				if (project.parts[p].partType != Parts.PartType.Body) { //кроме базы
+				if (project.parts[p].partType != Parts.PartType.Wheels) { //кроме базы
 					for (int q = 0; q < projectSlaveParts.Length; q++) {
 						if (project.parts[p].id == projectSlaveParts[q].partID) { //ищет подходящие точному типу
 							overallPartChecking += partSlots; //точность 33%

@@ -1,4 +1,3 @@
-using Assets.Scripts.Translator;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;

@@ -1,0 +1,79 @@
+// Stand-in for the Unity engine's UI: the widgets keep the values the game sets and reads.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public abstract class UnityEventBase
+    {
+    }
+
+    /// <summary>Holds the listeners added at run time.</summary>
+    public class UnityEvent : UnityEventBase
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) { listeners.Add(call); }
+        public void RemoveAllListeners() { listeners.Clear(); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction a in listeners.ToArray()) a();
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        public Color color = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+        public int fontSize = 14;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+    }
+
+    public class Selectable : Behaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : Events.UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        public float minValue;
+        public float maxValue = 1f;
+        float m_Value;
+
+        /// <summary>Kept within minValue..maxValue.</summary>
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, minValue, maxValue); } }
+    }
+
+    public class Dropdown : Selectable
+    {
+        public int value;
+    }
+
+    public class ScrollRect : Behaviour
+    {
+        public bool vertical = true;
+    }
+}
