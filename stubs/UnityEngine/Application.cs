@@ -63,7 +63,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; }
 
         /// <summary>Set once the game asks to quit; the host program ends then.</summary>
-        public static bool isQuitting { get; private set; }
+        public static bool isQuitting { get; internal set; }
 
         public static void Quit() { isQuitting = true; }
 

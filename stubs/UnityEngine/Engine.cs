@@ -56,6 +56,7 @@ namespace UnityEngine
             Time.time = 0f;
             Time.timeScale = 1f;
             Time.deltaTime = FrameTime;
+            Application.isQuitting = false;
         }
 
         /// <summary>

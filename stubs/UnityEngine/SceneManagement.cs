@@ -25,7 +25,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads the scene at the start of the next frame.</summary>
         public static void LoadScene(string sceneName)
         {
-            Engine.loads.Add(new AsyncOperation { sceneName = sceneName, m_Progress = 0.9f });
+            Engine.loads.Insert(0, new AsyncOperation { sceneName = sceneName, m_Progress = 0.9f });
         }
 
         /// <summary>Loads over a few frames; the scene activates once allowSceneActivation is true.</summary>

@@ -40,7 +40,10 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
+        float m_FillAmount = 1f;
+
+        /// <summary>Kept within 0..1.</summary>
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Selectable : Behaviour
