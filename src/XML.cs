@@ -80,6 +80,7 @@ public class XML : MonoBehaviour {
 				ReloadData ();
 			}
 		}
+		isLoaded = true;
 	}
 
 	public void ReloadData() {
