@@ -19,6 +19,7 @@ public static partial class Scenes
             case "Loading": Loading(); break;
             case "Final": Final(); break;
             case "Map": Map(); break;
+            case "Garage": Garage(); break;
             default: throw new ArgumentException("no scene " + name);
         }
         Lay.Fill();
