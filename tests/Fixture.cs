@@ -31,7 +31,9 @@ public abstract class Fixture : IDisposable
 
     public void Dispose()
     {
+        string[] errors = Engine.errors.ToArray();
         Engine.Reset();
         try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        if (errors.Length > 0) throw new Exception("the scripts raised: " + string.Join("; ", errors));
     }
 }

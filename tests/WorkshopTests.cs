@@ -1,0 +1,225 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WorkshopTests : PlayerFixture
+{
+    static Manager Gm() { return Find<Manager>(); }
+    static TbotXML Save() { return Find<Manager>().xml.tbotxml; }
+
+    /// <summary>Brings one of each of the warehouse parts with these ids down on the platform.</summary>
+    static Parts[] BringDown(params int[] ids)
+    {
+        Do("call UI.OpenSklad", "frames 1");
+        SkladItem[] items = Find<UI>().skladContent.GetComponentsInChildren<SkladItem>();
+        foreach (int id in ids) items.First(i => i.id == id).Plus();
+        Do("call UI.SkladToPlatform", "wait 3");
+        return Object.FindObjectsOfType<Parts>();
+    }
+
+    static Parts Of(Parts[] parts, Parts.PartType type) { return parts.First(p => p.partType == type); }
+
+    /// <summary>Sets the part where gravity would have left it; the stand-in moves nothing.</summary>
+    static void Place(Parts part, float x, float y) { part.transform.position = new Vector3(x, y, 0f); }
+
+    /// <summary>Puts the welder's tool at the point, as the joystick would bring it there.</summary>
+    static void Tool(float x, float y)
+    {
+        Svarka svarka = Gm().svarka;
+        svarka.svarkaBase.position = new Vector3(x, svarka.svarkaBase.position.y, 0f);
+        svarka.svarkaTool.position = new Vector3(x, y, 0f);
+    }
+
+    [Fact]
+    public void CraneTakesThePartUnderItsClawsAndDropsIt()
+    {
+        Play("Garage", "frames 1", "call Manipulator.Take", "frames 15");
+        Manipulator kran = Gm().kran;
+        Assert.Equal(0.78f, kran.leftIK.localPosition.x, 3);
+        Parts battery = Of(BringDown(1), Parts.PartType.Battery);
+        Place(battery, 5.31903f, -3.5f);
+
+        Do("call Manipulator.Take", "frames 15");
+        Assert.Same(battery.gameObject, kran.pickedObject);
+        Assert.Same(kran.kranCircle, battery.transform.parent);
+        Assert.True(Gm().ui.partsPanel.activeSelf);
+        Assert.Equal(Locale.GetDescription("itemname1"), Gm().ui.partsText.text);
+
+        Do("call Manipulator.Drop", "frames 15");
+        Assert.True(kran.pickedObject == null);
+        Assert.True(battery.transform.parent == null);
+        Assert.NotNull(battery.GetComponent<Rigidbody2D>());
+        Assert.False(Gm().ui.partsPanel.activeSelf);
+    }
+
+    [Fact]
+    public void WelderJoinsTwoTouchingPartsIntoAProject()
+    {
+        Play("Garage");
+        Parts[] parts = BringDown(0, 1);
+        Place(Of(parts, Parts.PartType.Battery), 3.3f, -3.5f);
+        Do("call UI.SwitchTools");
+        Assert.True(Gm().svarka.isActive);
+        Assert.False(Gm().kran.isActive);
+
+        Do("axis Horizontal 1", "frames 44", "axis Horizontal 0", "frames 1", "call Svarka.SvarkaOn",
+            "axis Vertical -1", "frames 9", "axis Vertical 0", "frames 1", "call Svarka.SvarkaOff");
+        Transform project = Gm().svarka.project;
+        Assert.NotNull(project);
+        Assert.Equal("RobotProject", project.name);
+        Assert.Equal(2, project.childCount);
+        Assert.Single(Object.FindObjectsOfType<_2dxFX_BurningFX>());
+        Assert.Equal("Seam", Object.FindObjectsOfType<_2dxFX_BurningFX>()[0].tag);
+
+        Do("call UI.SwitchTools");
+        Assert.True(Gm().kran.isActive);
+        Assert.False(Gm().svarka.enabled);
+    }
+
+    [Fact]
+    public void WelderWarnsInsteadOfWelding()
+    {
+        Play("Garage");
+        Parts[] parts = BringDown(0, 1, 2, 3);
+        Parts wheels = Of(parts, Parts.PartType.Wheels), battery = Of(parts, Parts.PartType.Battery);
+        Parts shield = Of(parts, Parts.PartType.Shield), gun = Of(parts, Parts.PartType.Gun);
+        Do("call UI.SwitchTools", "frames 1");
+        string error = Locale.GetDescription("error") + "\r\n";
+
+        Place(gun, 8f, -1f);
+        Place(battery, 5f, -3.5f);
+        Place(shield, 6f, -3.5f);
+        Tool(5f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(6f, -3.5f);
+        Do("call Svarka.SvarkaOff");
+        Assert.Equal(error + Locale.GetDescription("svarkaWarning4"), Gm().ui.svarkaWarning.text);
+
+        Place(battery, 3.3f, -3.5f);
+        Tool(3.3f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(3.3f, -4.1f);
+        Do("call Svarka.SvarkaOff");
+        Assert.NotNull(Gm().svarka.project);
+
+        Place(shield, 6f, -3.5f);
+        Place(gun, 6f, -2.5f);
+        Tool(6f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(6f, -2.5f);
+        Do("call Svarka.SvarkaOff");
+        Assert.Equal(error + Locale.GetDescription("svarkaWarning2"), Gm().ui.svarkaWarning.text);
+
+        Parts second = Object.Instantiate(Gm().parts[1], new Vector3(3.3f, -2.4f, 0f), Quaternion.identity).GetComponent<Parts>();
+        Tool(3.3f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(3.3f, -2.4f);
+        Do("call Svarka.SvarkaOff");
+        Assert.Equal(error + Locale.GetDescription("svarkaWarning1"), Gm().ui.svarkaWarning.text);
+
+        Place(second, 2.0f, -3.5f);
+        Tool(2.0f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(2.0f, -4.1f);
+        Do("call Svarka.SvarkaOff");
+        Assert.Equal(error + Locale.GetDescription("svarkaWarning3"), Gm().ui.svarkaWarning.text);
+        Assert.Equal(2, Gm().svarka.project.childCount);
+    }
+
+    [Fact]
+    public void RobotStartsOnlyWithWheelsAndBattery()
+    {
+        Play("Garage");
+        Parts[] parts = BringDown(0, 3);
+        Place(Of(parts, Parts.PartType.Gun), 3.3f, -3.5f);
+        Do("call UI.SwitchTools", "frames 1");
+        Tool(3.3f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(3.3f, -4.1f);
+        Do("call Svarka.SvarkaOff", "call Svarka.StartRobot", "frames 1");
+        Assert.True(Gm().player.wheelsCtrl == null);
+        Assert.False(Gm().ui.robotControls.activeSelf);
+    }
+
+    [Fact]
+    public void RunningRobotShootsShieldsAndStopsBackIntoAProject()
+    {
+        Play("Garage", "call UI.OpenAddRobot", "frames 1", "call AddRobotItem.AddRobot", "wait 3", "call Svarka.StartRobot", "frames 30");
+        PlayerController player = Gm().player;
+        Assert.NotNull(player.wheelsCtrl);
+        Assert.True(Gm().ui.robotControls.activeSelf);
+        Assert.False(Gm().ui.toolControls.activeSelf);
+        Assert.Equal(11, player.gunCtrl.gameObject.layer);
+        Assert.Equal(1f, player.batteryCtrl.energyBar.BarProgress);
+
+        Do("call PlayerController.RobotShootOn", "wait 1.1");
+        Assert.NotEmpty(Object.FindObjectsOfType<Bullet>());
+        Do("call PlayerController.RobotShootOff", "wait 2");
+        Assert.Empty(Object.FindObjectsOfType<Bullet>());
+
+        Do("call PlayerController.RobotShieldOn");
+        Assert.True(player.shieldCtrl.shieldGO.activeSelf);
+        Do("call PlayerController.RobotShieldOff");
+        Assert.False(player.shieldCtrl.shieldGO.activeSelf);
+
+        Do("call Svarka.StartRobot", "frames 1");
+        Assert.True(player.wheelsCtrl == null);
+        Assert.Equal(4, Gm().svarka.project.childCount);
+        Assert.Equal("Part", Gm().svarka.project.GetChild(0).tag);
+        Assert.True(Gm().ui.toolControls.activeSelf);
+        Assert.True(Gm().kran.isActive);
+    }
+
+    [Fact]
+    public void HologramRatesTheReworkedRobotAndSavesIt()
+    {
+        Play("Garage", "call UI.OpenAddRobot", "frames 1", "call AddRobotItem.AddRobot", "wait 3", "call HoloProject.StartRobotHolo", "wait 26");
+        HoloProject holo = Find<HoloProject>();
+        Assert.True(holo.robotdataPanel.activeSelf);
+        Assert.Equal("137", holo.overallRating.text);
+        Assert.Equal("9", holo.speedRating.text);
+        Assert.Equal("56", holo.weightRating.text);
+        Assert.Equal("74%", holo.healthRating.text);
+        Assert.Equal("670", holo.resistanceRating.text);
+        Assert.NotEqual("", holo.robotName.text);
+
+        Do("call HoloProject.OpenRobotHoloName", "set HoloProject.robotNameInput.text ", "call HoloProject.CloseRobotHoloName");
+        Assert.True(holo.robotnameWindow.activeSelf);
+        Do("set HoloProject.robotNameInput.text ROBO", "call HoloProject.CloseRobotHoloName");
+        Assert.Equal("ROBO", holo.robotName.text);
+        Assert.True(holo.robotdataWindow.activeSelf);
+
+        string oldAva = Save().myRobots[0].avaFile;
+        Do("call HoloProject.SaveRobotHolo", "wait 3");
+        MyRobots robot = Save().myRobots.Single();
+        Assert.Equal("ROBO", robot.robotName);
+        Assert.NotEqual(oldAva, robot.avaFile);
+        Assert.True(File.Exists(Path.Combine(dataDir, robot.avaFile + ".png")));
+        Assert.Equal(137f, robot.overallRating);
+        Assert.Equal(17, Save().myParts.Sum(p => p.count));
+        Assert.True(Gm().svarka.project == null);
+        Assert.True(Gm().ui.mainControls.activeSelf);
+        Assert.True(Gm().kran.isActive);
+    }
+
+    [Fact]
+    public void HologramOfANewProjectAddsARobotOrIsCancelled()
+    {
+        Play("Garage");
+        Parts[] parts = BringDown(0, 1);
+        Place(Of(parts, Parts.PartType.Battery), 3.3f, -3.5f);
+        Do("call UI.SwitchTools", "frames 1");
+        Tool(3.3f, -3.5f);
+        Do("call Svarka.SvarkaOn");
+        Tool(3.3f, -4.1f);
+        Do("call Svarka.SvarkaOff", "call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.CancelRobotHolo");
+        Assert.False(Find<HoloProject>().robotdataPanel.activeSelf);
+        Assert.True(Gm().kran.isActive);
+        Assert.True(Gm().ui.toolControls.activeSelf);
+
+        Do("call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.SaveRobotHolo");
+        Assert.Equal(2, Save().myRobots.Count);
+        Assert.Equal(15, Save().myParts.Sum(p => p.count));
+    }
+}
