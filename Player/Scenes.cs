@@ -20,7 +20,12 @@ public static partial class Scenes
             case "Final": Final(); break;
             case "Map": Map(); break;
             case "Garage": Garage(); break;
-            default: throw new ArgumentException("no scene " + name);
+            case "ChampFight": ChampFight(); break;
+            case "ChampConstruct": ChampConstruct(); break;
+            default:
+                if (!name.StartsWith("Battle")) throw new ArgumentException("no scene " + name);
+                Battle(name);
+                break;
         }
         Lay.Fill();
     }
