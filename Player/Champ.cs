@@ -1,15 +1,100 @@
-using System;
 using UnityEngine;
+using UnityEngine.UI;
 
+/// <summary>
+/// The championships: ChampFight, where eight robots fight a play-off, and ChampConstruct, where
+/// eight builders copy a task robot in five timed rounds.
+/// </summary>
 public static partial class Scenes
 {
+    /// <summary>A camera that photographs robots into a texture, off until asked.</summary>
+    static Transform AvatarCamera()
+    {
+        GameObject avatar = Lay.Hidden("AvatarCamera", null, typeof(Camera));
+        avatar.GetComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
+        return avatar.transform;
+    }
+
+    /// <summary>The menu music, playing, and the fight music the championships fade between.</summary>
+    static void Music(Transform t, out AudioSource menu, out AudioSource fight)
+    {
+        menu = Lay.Add<AudioSource>("menuMusic", t);
+        menu.loop = true;
+        menu.Play();
+        fight = Lay.Add<AudioSource>("fightMusic", t);
+        fight.loop = true;
+    }
+
+    static Animator ClipEvents<T>(Transform parent, params object[] events) where T : Component
+    {
+        Animator anim = Lay.Obj("anim", parent, typeof(Animator), typeof(T)).GetComponent<Animator>();
+        for (int i = 0; i < events.Length; i += 3) anim.AddClipEvent((string)events[i], (float)events[i + 1], (string)events[i + 2]);
+        return anim;
+    }
+
+    /// <summary>
+    /// The fight championship: the player's robot stands at the player point, the enemy's is
+    /// built at the spawn point, 3 units to its right, within each other's gun reach.
+    /// </summary>
     static void ChampFight()
     {
-        throw new NotImplementedException("issue 8: Championships: the ChampFight and ChampConstruct scenes");
+        XML xml = Lay.Add<XML>("XML");
+        Lay.Add<Camera>("Main Camera", null, "MainCamera").transform.position = new Vector3(0f, 0f, -10f);
+        Manager gm = Lay.Add<Manager>("Manager", null, "Manager");
+        gm.xml = xml;
+        gm.parts = PartPrefabs();
+        gm.rttCamera = AvatarCamera();
+        gm.decal = Lay.Add<Decal2D>("Decal2D");
+        gm.ui = Lay.Add<UI>("UI");
+        gm.ui.enemySliderPanel = Lay.Hidden("enemySliderPanel", gm.ui.transform);
+        gm.ui.enemySlider = Lay.Add<Slider>("enemySlider", gm.ui.enemySliderPanel.transform);
+
+        PlayerController player = Lay.Add<PlayerController>("Player");
+        player.isChamp = true;
+        player.enabled = false;
+        gm.player = player;
+        EnemyController enemy = Lay.Add<EnemyController>("Enemy");
+        enemy.isChamp = true;
+        enemy.enabled = false;
+        enemy.bullet = BulletPrefab<EnemyBullet>("EnemyBullet");
+        gm.enemy = enemy;
+
+        ChampFight champ = Lay.Add<ChampFight>("ChampFight");
+        Transform t = champ.transform;
+        gm.champFight = champ;
+        champ.playerPoint = Lay.Obj("playerPoint", player.transform).transform;
+        champ.playerPoint.position = new Vector3(1.5f, -3.5f, 0f);
+        champ.spawnPoint = Lay.Obj("spawnPoint", enemy.transform).transform;
+        champ.spawnPoint.position = new Vector3(4.5f, -3.5f, 0f);
+        champ.tempPoint = Lay.Obj("tempPoint", null).transform;
+        champ.tempPoint.position = new Vector3(-30f, 10f, 0f);
+        champ.rttCamera = gm.rttCamera;
+        champ.seam = SeamPrefab();
+        champ.fightItem = Lay.Prefab("ChampFightItem", typeof(RectTransform), typeof(Text), typeof(ChampFightItem));
+        champ.playoffItem = Item<PlayoffItem>("PlayoffItem");
+
+        champ.champBlock = Lay.Obj("champBlock", t);
+        Transform block = champ.champBlock.transform;
+        champ.fightTitle = Lay.Add<Text>("fightTitle", block);
+        champ.content = Lay.Obj("content", block).transform;
+        champ.fightButton = Lay.Add<Button>("fightButton", block);
+        Lay.Add<Text>("fightButtonShadow", champ.fightButton.transform);
+        Lay.Add<Text>("fightButtonText", champ.fightButton.transform);
+        champ.versusPlayer = Lay.Add<VersusBlock>("versusPlayer", block);
+        champ.versusEnemy = Lay.Add<VersusBlock>("versusEnemy", block);
+        champ.playerControls = Lay.Hidden("playerControls", t);
+        champ.completePanel = Lay.Hidden("completePanel", t);
+        champ.completePlace = Lay.Add<Text>("completePlace", champ.completePanel.transform);
+        champ.completeAwards = Lay.Add<Text>("completeAwards", champ.completePanel.transform);
+        champ.decals = new Sprite[4];
+        Music(t, out champ.menuMusic, out champ.fightMusic);
+        champ.anim = ClipEvents<ChampFightEvents>(t, "Versus", 0.5f, "VSsound",
+            "Fight", 0.5f, "CounterSound", "Fight", 1.5f, "CounterSound", "Fight", 2.5f, "CounterSound",
+            "Fight", 3.5f, "FightSound", "Fight", 3.6f, "Battle");
     }
 
     static void ChampConstruct()
     {
-        throw new NotImplementedException("issue 8: Championships: the ChampFight and ChampConstruct scenes");
+        throw new System.NotImplementedException("issue 8: Championships: the ChampFight and ChampConstruct scenes");
     }
 }
