@@ -93,8 +93,57 @@ public static partial class Scenes
             "Fight", 3.5f, "FightSound", "Fight", 3.6f, "Battle");
     }
 
+    /// <summary>
+    /// The construction championship: the workshop's crane and welder over a field where the task
+    /// robot stands on the centre and its parts lie on drop points apart from it and each other.
+    /// </summary>
     static void ChampConstruct()
     {
-        throw new System.NotImplementedException("issue 8: Championships: the ChampFight and ChampConstruct scenes");
+        Vector3 center = new Vector3(0.5f, -3.5f, 0f);
+        Manager gm = Workshop(center, new Vector3(-4.2f, -3.5f, 0f), new Vector3(-2.4f, -3.5f, 0f), new Vector3(3.3f, -3.5f, 0f), new Vector3(5.31903f, -3.5f, 0f));
+        gm.svarka.maxY = 0.5f; // up to the top part of the tallest task
+        ChampConstruct champ = Lay.Add<ChampConstruct>("ChampConstruct");
+        Transform t = champ.transform;
+        champ.seam = gm.svarka.seam;
+        champ.dropPoints = gm.dropPoints;
+        champ.dropPointCenter = Lay.Obj("dropPointCenter", null).transform;
+        champ.dropPointCenter.position = center;
+        champ.tempPoint = Lay.Obj("tempPoint", null).transform;
+        champ.tempPoint.position = new Vector3(30f, 10f, 0f);
+        champ.rttCamera = gm.rttCamera;
+
+        champ.champBlock = Lay.Obj("champBlock", t);
+        Transform block = champ.champBlock.transform;
+        champ.fightTitle = Lay.Add<Text>("fightTitle", block);
+        champ.roundState = Lay.Add<Text>("roundState", block);
+        champ.content = Lay.Obj("content", block).transform;
+        champ.constructItem = Item<Text>("ConstructItem");
+        champ.nextButton = Lay.Add<Button>("nextButton", block);
+        champ.nextButtonText = Lay.Add<Text>("nextButtonText", champ.nextButton.transform);
+        champ.taskAva = Lay.Add<Image>("taskAva", block);
+        champ.resultAva = Lay.Add<Image>("resultAva", block);
+        champ.resultPercent = Lay.Add<Text>("resultPercent", block);
+        Transform group = Lay.Obj("group", block).transform;
+        champ.groupPlaces = Lay.Many<Text>("groupPlaces", 8, group);
+        champ.groupNames = Lay.Many<Text>("groupNames", 8, group);
+        champ.groupTimes = Lay.Many<Text>("groupTimes", 8, group);
+        champ.groupPercents = Lay.Many<Text>("groupPercents", 8, group);
+        champ.groupPoints = Lay.Many<Text>("groupPoints", 8, group);
+        champ.groupUDs = Lay.Many<Image>("groupUDs", 8, group);
+        champ.defNameColor = Color.white;
+
+        champ.playerControls = Lay.Hidden("playerControls", t);
+        champ.timerText = Lay.Hidden("timerText", t, typeof(Text)).GetComponent<Text>();
+        champ.taskConstant = Lay.Hidden("taskConstant", t);
+        champ.taskAvaConstant = Lay.Add<Image>("taskAvaConstant", champ.taskConstant.transform);
+        champ.startrobotPanel = Lay.Hidden("startrobotPanel", t);
+        champ.completePanel = Lay.Hidden("completePanel", t);
+        champ.completePlace = Lay.Add<Text>("completePlace", champ.completePanel.transform);
+        champ.completeAwards = Lay.Add<Text>("completeAwards", champ.completePanel.transform);
+        champ.decals = new Sprite[4];
+        Music(t, out champ.menuMusic, out champ.fightMusic);
+        champ.anim = ClipEvents<ChampConstructEvents>(t, "ShowGroup", 0.5f, "GroupSound", "Checking", 0.5f, "CheckSound",
+            "StartCounter", 0.5f, "CounterSound", "StartCounter", 1.5f, "CounterSound", "StartCounter", 2.5f, "CounterSound",
+            "StartCounter", 3.5f, "FightSound", "StartCounter", 3.6f, "StartRound");
     }
 }

@@ -10,6 +10,7 @@ public class ChampTests : PlayerFixture
 {
     static TbotXML Save() { return Find<Manager>().xml.tbotxml; }
     static ChampFight Fight() { return Find<ChampFight>(); }
+    static ChampConstruct Construct() { return Find<ChampConstruct>(); }
     static T Private<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o); }
 
     /// <summary>From the map with the starting robot to the fight championship of the area, its registration over.</summary>
@@ -164,5 +165,204 @@ public class ChampTests : PlayerFixture
         Assert.Equal("Garage", Find<Loader>().level);
         Assert.True(Find<Loader>().back);
         Assert.Contains("scene: Garage", Do("wait 11", "click", "frames 5"));
+    }
+
+    /// <summary>From the map, paying, to the construction championship of area 1, its registration over.</summary>
+    static string EnterConstruct(params string[] onMap)
+    {
+        return Play("Map", onMap) + Do("call Map.OpenChampConstruct 1", "call Map.StartChampConstruct", "wait 11", "click", "frames 5", "wait 10");
+    }
+
+    static ChampConstruct.ConstructProject Task() { return Private<ChampConstruct.ConstructProject>(Construct(), "project"); }
+
+    /// <summary>Lays the field's parts where the task has them, as the crane would, and the task's wheels first.</summary>
+    static Parts[] LayTask()
+    {
+        List<Parts> free = Object.FindObjectsOfType<Parts>().ToList();
+        ChampConstruct.ProjectParts[] task = Task().parts.ToArray();
+        Parts[] laid = new Parts[task.Length];
+        for (int i = 0; i < task.Length; i++)
+        {
+            laid[i] = free.First(p => p.partID == task[i].id);
+            free.Remove(laid[i]);
+            if (i == 0) continue;
+            laid[i].transform.position = task[i].partPos;
+            laid[i].transform.rotation = task[i].partRot;
+        }
+        return laid;
+    }
+
+    static void Tool(Vector3 at)
+    {
+        Svarka svarka = Find<Manager>().svarka;
+        svarka.svarkaBase.position = new Vector3(at.x, svarka.svarkaBase.position.y, 0f);
+        svarka.svarkaTool.position = new Vector3(at.x, at.y, 0f);
+    }
+
+    /// <summary>Welds each laid part to an earlier one it stands on, from centre to centre.</summary>
+    static void Weld(Parts[] laid)
+    {
+        Do("call UI.SwitchTools", "frames 1");
+        for (int i = 1; i < laid.Length; i++)
+        {
+            PolygonCollider2D part = laid[i].GetComponent<PolygonCollider2D>();
+            Parts under = laid.Take(i).First(p => p.GetComponent<PolygonCollider2D>().Distance(part).distance <= 0.01f);
+            Tool(under.GetComponent<PolygonCollider2D>().bounds.center);
+            Do("call Svarka.SvarkaOn");
+            Tool(part.bounds.center);
+            Do("call Svarka.SvarkaOff");
+        }
+    }
+
+    static ChampConstruct.Constructors Player() { return Construct().constructors.Single(c => c.constructorName == "TB-8"); }
+
+    [Fact]
+    public void ConstructRegistersEightBuildersAndScattersTheTask()
+    {
+        Assert.Contains("scene: ChampConstruct", EnterConstruct());
+        ChampConstruct champ = Construct();
+        Assert.Equal(50, Save().coins);
+        Text[] names = champ.content.GetComponentsInChildren<Text>();
+        Assert.Equal(champ.constructors.Select(c => c.constructorName), names.Select(t => t.text));
+        Assert.Equal("TB-8", names[0].text);
+        Assert.Equal(Color.green, names[0].color);
+
+        Do("tap nextButton", "frames 1");
+        Assert.Equal(Enumerable.Repeat("1", 8), champ.groupPlaces.Select(t => t.text));
+        Assert.Equal(champ.constructors.Select(c => c.constructorName), champ.groupNames.Select(t => t.text));
+        Assert.Equal(Color.green, champ.groupNames[0].color);
+        Assert.Equal(Enumerable.Repeat("0%", 8), champ.groupPercents.Select(t => t.text));
+
+        Do("tap nextButton", "frames 1");
+        List<ChampConstruct.ProjectParts> task = Task().parts;
+        Assert.Equal(Parts.PartType.Wheels, task[0].partType);
+        Assert.Contains(task, p => p.partType == Parts.PartType.Battery);
+        Assert.All(task, p => Assert.InRange(p.id / 5, 0, 2));
+        Assert.NotNull(champ.taskAva.sprite);
+        Parts[] field = Object.FindObjectsOfType<Parts>();
+        Parts wheels = field.Single(p => p.partType == Parts.PartType.Wheels);
+        Assert.Equal(champ.dropPointCenter.position, wheels.transform.position);
+        Parts[] scattered = field.Where(p => p != wheels).ToArray();
+        Assert.InRange(scattered.Length, task.Count - 1, task.Count + 2);
+        Assert.All(task.Skip(1), p => Assert.Contains(scattered, s => s.partID == p.id));
+        Assert.All(scattered, s => Assert.Contains(s.transform.parent, champ.dropPoints));
+        foreach (Parts a in scattered)
+        {
+            foreach (Parts b in scattered.Where(b => b != a)) Assert.True(a.GetComponent<PolygonCollider2D>().Distance(b.GetComponent<PolygonCollider2D>()).distance >= -0.01f);
+        }
+    }
+
+    [Fact]
+    public void RoundRunsOnTheTimerAndScoresTheCopy()
+    {
+        EnterConstruct();
+        ChampConstruct champ = Construct();
+        Do("tap nextButton", "frames 1", "tap nextButton", "frames 1", "tap nextButton", "wait 3.5");
+        Assert.False(champ.timerText.gameObject.activeSelf);
+        Do("wait 0.2");
+        Assert.True(champ.timerText.gameObject.activeSelf && champ.taskConstant.activeSelf && champ.playerControls.activeSelf);
+        Assert.False(champ.champBlock.activeSelf);
+        Assert.Same(champ.taskAva.sprite, champ.taskAvaConstant.sprite);
+
+        float paused = Private<float>(champ, "timer");
+        Do("call ChampConstruct.OpenRobotStart", "wait 5");
+        Assert.Equal(paused, Private<float>(champ, "timer"));
+        Assert.True(champ.startrobotPanel.activeSelf);
+        Do("call ChampConstruct.CloseRobotStart", "wait 1");
+        Assert.Equal(paused - 1f, Private<float>(champ, "timer"), 2);
+        Assert.Equal("02:58", champ.timerText.text);
+
+        Weld(LayTask());
+        Do("wait 180");
+        Assert.True(champ.champBlock.activeSelf);
+        Assert.False(champ.timerText.gameObject.activeSelf);
+        Assert.Equal("100%", champ.resultPercent.text);
+        Assert.Equal(100f, Player().roundPercent, 2);
+        Assert.Equal(180f, Player().roundTime, 0);
+        Assert.Equal(501f, Player().roundPoints, 0);
+        Assert.All(champ.constructors.Where(c => c != Player()), c => Assert.InRange(c.roundPercent, 0f, 100f));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Part"));
+
+        Do("tap nextButton", "frames 1");
+        float[] points = champ.groupPoints.Select(t => float.Parse(t.text)).ToArray();
+        Assert.Equal(points.OrderByDescending(p => p), points);
+        Assert.Equal("00:03:00", champ.groupTimes[champ.groupNames.ToList().FindIndex(t => t.text == "TB-8")].text);
+    }
+
+    [Fact]
+    public void ScoringCountsIdDistanceAndAngleByThirds()
+    {
+        EnterConstruct();
+        Do("tap nextButton", "frames 1", "tap nextButton", "frames 1");
+        Parts[] laid = LayTask();
+        laid[1].transform.position += new Vector3(0.1f, 0f, 0f);
+        laid[1].transform.rotation *= Quaternion.Euler(0f, 0f, 180f);
+        Weld(laid.Take(2).ToArray());
+        Do("call ChampConstruct.CompleteRound");
+        float third = 100f / (Task().parts.Count - 1) / 3f;
+        Assert.Equal(Parts.PartType.Battery, Task().parts[1].partType);
+        Assert.Equal(third + (third - 3f), Player().roundPercent, 2);
+    }
+
+    [Fact]
+    public void StandingsSortByPointsWithArrowsFromRoundThree()
+    {
+        EnterConstruct();
+        ChampConstruct champ = Construct();
+        Do("tap nextButton", "tap nextButton", "call ChampConstruct.CompleteRound", "tap nextButton", "tap nextButton", "frames 1");
+        Assert.All(champ.groupUDs, u => Assert.False(u.enabled));
+        Do("tap nextButton", "call ChampConstruct.CompleteRound", "frames 1");
+        List<ChampConstruct.Constructors> all = champ.constructors;
+        for (int i = 0; i < 8; i++)
+        {
+            all[i].overallPoints = 100 * (8 - i);
+            all[i].roundPoints = i == 7 ? 1000 : 10 * i;
+        }
+        string last = all[7].constructorName;
+
+        Do("tap nextButton", "frames 1");
+        Assert.Equal(new[] { "1000", "60", "50", "40", "30", "20", "10", "0" }, champ.groupPoints.Select(t => t.text));
+        Assert.Equal(last, champ.groupNames[0].text);
+        Do("tap nextButton", "frames 1");
+        Assert.Equal(last, champ.groupNames[0].text);
+        Assert.Equal(new[] { "1100", "800", "710", "620", "530", "440", "350", "260" }, champ.groupPoints.Select(t => t.text));
+        Assert.True(champ.groupUDs[0].enabled);
+        Assert.Equal(Color.green, champ.groupUDs[0].color);
+        Assert.Equal(-1f, champ.groupUDs[0].transform.localScale.y);
+        Assert.All(champ.groupUDs.Skip(1), u => Assert.True(u.enabled && u.color == Color.red && u.transform.localScale.y == 1f));
+    }
+
+    [Fact]
+    public void FiveRoundsEndWithAwardsByPlaceAndGoToTheGarage()
+    {
+        EnterConstruct();
+        Do("tap nextButton");
+        for (int round = 1; round <= 5; round++) Do("tap nextButton", "call ChampConstruct.CompleteRound", "tap nextButton", "tap nextButton", "frames 1");
+        ChampConstruct champ = Construct();
+        Assert.Equal("TB-8", champ.groupNames[7].text);
+        int kits = Save().repairKits, coins = Save().coins, bots = Save().bots;
+        Do("tap nextButton");
+        Assert.True(champ.completePanel.activeSelf);
+        Assert.Equal("8 " + Locale.GetDescription("champPlace"), champ.completePlace.text);
+        Assert.Equal(8, Save().champConstruct1);
+        Assert.Equal(new[] { kits, coins, bots }, new[] { Save().repairKits, Save().coins, Save().bots });
+
+        Assert.Contains("scene: Loading", Do("call ChampConstruct.ToGarage", "frames 2"));
+        Assert.True(Find<Loader>().back);
+        Assert.Contains("scene: Garage", Do("wait 11", "click", "frames 5"));
+    }
+
+    [Fact]
+    public void BetterPlacesWinMoreAndTheBestPlaceIsKept()
+    {
+        EnterConstruct();
+        int kits = Save().repairKits, parts = Save().myParts.Count;
+        Do("call ChampConstruct.GetAwards 1");
+        Assert.InRange(Save().repairKits - kits, 20, 29);
+        Assert.Equal(parts + 1, Save().myParts.Count);
+        Assert.InRange(Save().myParts.Last().id / 5, 0, 2);
+        Assert.Equal(1, Save().champConstruct1);
+        Do("call ChampConstruct.GetAwards 3");
+        Assert.Equal(1, Save().champConstruct1);
     }
 }
