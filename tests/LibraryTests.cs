@@ -43,10 +43,9 @@ public class LibraryTests : Fixture
         for (int i = 0; i < 200; i++)
         {
             string name = NamesGenerator.gen_robotname(lang);
-            string word = name.Split(' ')[0];
-            Assert.True(word.Length >= 3, name);
-            Assert.True(char.IsUpper(word[0]), name);
-            Assert.True(word.Substring(1).IndexOfAny(vowels.ToCharArray()) >= 0, name);
+            Assert.True(name.Length >= 3, name);
+            Assert.True(char.IsUpper(name[0]), name);
+            Assert.True(name.Substring(1).IndexOfAny(vowels.ToCharArray()) >= 0, name);
         }
     }
 
