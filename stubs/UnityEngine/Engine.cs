@@ -324,6 +324,8 @@ namespace UnityEngine
             if ((object)obj == null || obj.destroyed) return;
             if (obj is GameObject go)
             {
+                // as in the engine, the whole hierarchy is disabled while all of it is still there
+                foreach (Behaviour b in go.GetComponentsInChildren<Behaviour>(true)) Sleep(b);
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 foreach (Component c in go.components.ToArray()) DestroyComponent(c);
                 if (go.transform.m_Parent != null) go.transform.m_Parent.children.Remove(go.transform);

@@ -262,17 +262,21 @@ namespace UnityEngine
     /// <summary>
     /// Keeps its parameters. The scene can give it clip events: a trigger plays its clip, whose events
     /// send their messages to this object after their delays; the row under "" plays when it first runs.
+    /// An event may belong to the clip the trigger leads to while a bool parameter holds a value.
     /// </summary>
     public class Animator : Behaviour
     {
-        Dictionary<string, List<KeyValuePair<float, string>>> clipEvents = new Dictionary<string, List<KeyValuePair<float, string>>>();
+        Dictionary<string, List<(float delay, string message, string flag, bool value)>> clipEvents = new Dictionary<string, List<(float, string, string, bool)>>();
         [NonSerialized] Dictionary<string, object> parameters = new Dictionary<string, object>();
 
         /// <summary>Adds an event to the clip that the trigger plays.</summary>
-        public void AddClipEvent(string trigger, float delay, string message)
+        public void AddClipEvent(string trigger, float delay, string message) { AddClipEvent(trigger, delay, message, null, false); }
+
+        /// <summary>Adds an event to the clip that the trigger plays while the bool parameter flag holds value.</summary>
+        public void AddClipEvent(string trigger, float delay, string message, string flag, bool value)
         {
-            if (!clipEvents.ContainsKey(trigger)) clipEvents[trigger] = new List<KeyValuePair<float, string>>();
-            clipEvents[trigger].Add(new KeyValuePair<float, string>(delay, message));
+            if (!clipEvents.ContainsKey(trigger)) clipEvents[trigger] = new List<(float, string, string, bool)>();
+            clipEvents[trigger].Add((delay, message, flag, value));
         }
 
         public void SetTrigger(string name)
@@ -291,8 +295,8 @@ namespace UnityEngine
 
         void Play(string clip)
         {
-            if (!clipEvents.TryGetValue(clip, out List<KeyValuePair<float, string>> events)) return;
-            foreach (KeyValuePair<float, string> e in events) Engine.SendLater(gameObject, e.Value, e.Key);
+            if (!clipEvents.TryGetValue(clip, out List<(float delay, string message, string flag, bool value)> events)) return;
+            foreach (var e in events) if (e.flag == null || GetBool(e.flag) == e.value) Engine.SendLater(gameObject, e.message, e.delay);
         }
     }
 }
