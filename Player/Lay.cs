@@ -83,7 +83,7 @@ public static class Lay
         Dictionary<Type, MonoBehaviour> sceneInstances = new Dictionary<Type, MonoBehaviour>();
         foreach (MonoBehaviour m in scripts)
         {
-            if (!IsPrefab(m.gameObject) && !sceneInstances.ContainsKey(m.GetType())) sceneInstances[m.GetType()] = m;
+            if (!IsPrefab(m.gameObject) && !Nested(m.transform.parent) && !sceneInstances.ContainsKey(m.GetType())) sceneInstances[m.GetType()] = m;
         }
         foreach (MonoBehaviour m in scripts)
         {
@@ -98,6 +98,16 @@ public static class Lay
     }
 
     static bool IsPrefab(GameObject go) { return prefabs.Contains(go.transform.root.gameObject); }
+
+    /// <summary>
+    /// Whether the object or one above it carries a game script: what lies inside another scripted
+    /// object, as a robot's parts do, is not the scene's instance of its class.
+    /// </summary>
+    static bool Nested(Transform t)
+    {
+        for (; t != null; t = t.parent) foreach (MonoBehaviour m in t.GetComponents<MonoBehaviour>()) if (IsGame(m.GetType())) return true;
+        return false;
+    }
 
     static object Value(MonoBehaviour owner, string name, Type type, object value, Dictionary<Type, MonoBehaviour> sceneInstances)
     {
