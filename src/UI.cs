@@ -11,8 +11,6 @@ using UnityEngine.UI;
 /// </summary>
 public class UI : MonoBehaviour
 {
-    const string Battles = "issue 7: Battles: UI's battle part and the scenes Battle11 to Battle44";
-
     public Manager gm;
     public Ads ads;
 
@@ -88,6 +86,9 @@ public class UI : MonoBehaviour
     public GameObject rightButton;
     public GameObject pauseButton;
     public GameObject runawayButton;
+    public GameObject pausePanel;
+    public GameObject winPanel;
+    public GameObject losePanel;
     public GameObject enemySliderPanel;
     public Slider enemySlider;
     public Transform enemyPos;
@@ -728,6 +729,101 @@ public class UI : MonoBehaviour
     }
     #endregion
 
-    public void Lose() { throw new NotImplementedException(Battles); }
-    public void CheckWin() { throw new NotImplementedException(Battles); }
+    #region Battle
+    void Update()
+    {
+        // the enemy's bar goes with its robot while it lives
+        if (enemySliderPanel.activeSelf && enemyPos && gm.enemy.batteryHealth > 0f)
+        {
+            enemySliderPanel.transform.position = enemyPos.position;
+            enemySlider.value = EnemyHealth(gm.enemy);
+        }
+    }
+
+    /// <summary>The enemy robot's health over its maximum; a part it lost counts as nothing left of it.</summary>
+    static float EnemyHealth(EnemyController enemy)
+    {
+        float health = 0, max = 0;
+        Count(enemy.wheelsCtrl, enemy.wheelsHealth, enemy.maxwheelsHealth, ref health, ref max);
+        Count(enemy.gunCtrl, enemy.gunHealth, enemy.maxgunHealth, ref health, ref max);
+        Count(enemy.shieldCtrl, enemy.shieldHealth, enemy.maxshieldHealth, ref health, ref max);
+        Count(enemy.batteryCtrl, enemy.batteryHealth, enemy.maxbatteryHealth, ref health, ref max);
+        Count(enemy.otherCtrl, enemy.otherHealth, enemy.maxotherHealth, ref health, ref max);
+        return health / max;
+    }
+
+    static void Count(Component part, float health, float max, ref float sum, ref float sumMax)
+    {
+        if (part || health <= 0f)
+        {
+            sum += health > 0f ? health : 0f;
+            sumMax += max;
+        }
+    }
+
+    void BattleControls(bool shown)
+    {
+        truckControls.SetActive(shown);
+        rightButton.SetActive(shown);
+        pauseButton.SetActive(shown);
+        runawayButton.SetActive(shown);
+    }
+
+    public void Pause()
+    {
+        sound.PlayOneShot(click);
+        pausePanel.SetActive(true);
+        Time.timeScale = 0f;
+    }
+
+    public void Resume()
+    {
+        sound.PlayOneShot(click);
+        pausePanel.SetActive(false);
+        Time.timeScale = 1f;
+    }
+
+    /// <summary>Leaves the fight: the save keeps what is at the truck and the base as it stands, and the truck closes.</summary>
+    public void Runaway()
+    {
+        sound.PlayOneShot(click);
+        BattleControls(false);
+        gm.SaveBattle(false);
+        gm.truck.GetComponent<Animator>().SetTrigger("Close");
+    }
+
+    /// <summary>The truck has closed after running away.</summary>
+    public void Lose()
+    {
+        losePanel.SetActive(true);
+    }
+
+    /// <summary>Once the enemy robot, its turret and its base are all down, the battle is won.</summary>
+    public void CheckWin()
+    {
+        if ((gm.enemy && gm.enemy.batteryHealth > 0f) || gm.enemyBase.turretHealth > 0f || gm.enemyBase.baseHealth > 0f)
+        {
+            return;
+        }
+        BattleControls(false);
+        gm.SaveBattle(true);
+        sound.PlayOneShot(coinsClip);
+        winPanel.SetActive(true);
+    }
+
+    /// <summary>The win and lose panels' button: home through the loading scene, or to the final once no base is left.</summary>
+    public void ToGarage()
+    {
+        sound.PlayOneShot(click);
+        bool active = false;
+        foreach (BaseData[] bases in new[] { save.bases1, save.bases2, save.bases3, save.bases4 })
+        {
+            active |= Array.Exists(bases, b => b.isActive);
+        }
+        Loader loader = GameObject.FindGameObjectWithTag("Loader").GetComponent<Loader>();
+        loader.level = active ? "Garage" : "Final";
+        loader.back = true;
+        SceneManager.LoadScene("Loading");
+    }
+    #endregion
 }
