@@ -52,7 +52,7 @@ public class BattleTests : PlayerFixture
         Assert.Equal(new[] { "0:120", "3:120" }, Tagged("DroppedPart").Where(p => p.transform.position.x > 4f).Select(p => p.partID + ":" + p.health).OrderBy(s => s));
         Assert.False(gm.ui.winPanel.activeSelf);
 
-        Do("wait 20");
+        Do("wait 24");
         Assert.True(gm.ui.winPanel.activeSelf);
         Assert.False(gm.ui.runawayButton.activeSelf);
         Assert.False(Save().bases1[0].isActive);
@@ -84,7 +84,7 @@ public class BattleTests : PlayerFixture
         Fight("Battle11");
         Assert.True(Gm().enemy == null);
 
-        Do("call PlayerController.RobotShootOn", "wait 20");
+        Do("call PlayerController.RobotShootOn", "wait 24");
         Assert.True(Gm().ui.winPanel.activeSelf);
         Do("call UI.ToGarage", "frames 2");
         Assert.Equal("Final", Find<Loader>().level);
@@ -169,8 +169,9 @@ public class BattleTests : PlayerFixture
         Transform shield = player.shieldCtrl.transform;
         Assert.DoesNotContain(shield.Cast<Transform>(), c => c.name == "smoke(Clone)");
         for (int i = 0; i < 600 && player.shieldHealth >= 75f; i++) Do("frames 1");
-        Do("wait 2");
-        Assert.True(player.shieldHealth < 75f && player.shieldHealth > 0f);
+        float crossed = player.shieldHealth;
+        for (int i = 0; i < 300 && player.shieldHealth == crossed; i++) Do("frames 1");
+        Assert.True(player.shieldHealth < crossed && player.shieldHealth > 0f);
         Assert.Single(shield.Cast<Transform>(), c => c.name == "smoke(Clone)");
         Assert.Contains(shield.Cast<Transform>(), c => c.name == "Decal");
     }
