@@ -239,19 +239,10 @@ namespace UnityEngine
                 c.done = true;
                 return c;
             }
-            c.method = routine.GetType().Name;
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
             return c;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner, string method)
-        {
-            foreach (Coroutine c in coroutines)
-            {
-                if (c.owner == owner && (method == null || c.method.Contains("<" + method + ">"))) c.stopped = true;
-            }
         }
 
         static void Resume(Coroutine c)

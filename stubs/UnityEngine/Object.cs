@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
 
-        public int GetInstanceID() { return instanceID; }
-
         internal Object CloneAsset()
         {
             Object o = (Object)MemberwiseClone();
@@ -213,13 +211,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> found = new List<T>();
-            if (activeInHierarchy) for (Transform t = m_Transform; t != null; t = t.m_Parent) found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
-        }
-
         /// <summary>Calls the named method on every behaviour of this object that has one.</summary>
         public void SendMessage(string methodName)
         {
@@ -243,8 +234,6 @@ namespace UnityEngine
             foreach (GameObject go in Engine.Live()) if (go.m_Tag == tag && go.activeInHierarchy) return go;
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
@@ -270,8 +259,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
 
         /// <summary>Called once when the component first runs, before the first Update of its frame.</summary>
         internal virtual void EngineStart() { }
@@ -317,20 +304,11 @@ namespace UnityEngine
         {
             return Engine.StartCoroutine(this, (IEnumerator)Engine.Method(GetType(), methodName).Invoke(this, null));
         }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-
-        public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
-
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal string method;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal int resumeFrame;
@@ -376,7 +354,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine(message); }
 
         /// <summary>Prints the error and keeps it in Engine.errors, as the engine's console would show it.</summary>
         public static void LogError(object message)

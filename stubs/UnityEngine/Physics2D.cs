@@ -34,7 +34,7 @@ namespace UnityEngine
             return mask;
         }
 
-        public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
+        static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
 
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
@@ -54,7 +54,6 @@ namespace UnityEngine
     {
         /// <summary>The gap between the two, below zero when they overlap.</summary>
         public float distance { get; internal set; }
-        public bool isOverlapped { get { return distance < 0f; } }
     }
 
     public struct ContactFilter2D
@@ -103,8 +102,6 @@ namespace UnityEngine
             }
         }
 
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
-
         public bool OverlapPoint(Vector2 point) { return bounds.Contains(point); }
 
         public ColliderDistance2D Distance(Collider2D other) { return new ColliderDistance2D { distance = Physics2D.Gap(bounds, other.bounds) }; }
@@ -114,7 +111,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
 
         internal override Vector2[] Outline()
         {
@@ -148,7 +145,6 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity;
         public float mass = 1f;
         public bool isKinematic;
         public CollisionDetectionMode2D collisionDetectionMode;
@@ -170,7 +166,6 @@ namespace UnityEngine
 
     public class AnchoredJoint2D : Joint2D
     {
-        public Vector2 anchor;
         public Vector2 connectedAnchor;
     }
 

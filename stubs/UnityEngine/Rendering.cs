@@ -31,7 +31,6 @@ namespace UnityEngine
         /// <summary>An unset float reads 0.</summary>
         public float GetFloat(string property) { return floats.TryGetValue(property, out float v) ? v : 0f; }
         public void SetFloat(string property, float value) { floats[property] = value; }
-        public Color GetColor(string property) { return colors.TryGetValue(property, out Color v) ? v : Color.clear; }
         public void SetColor(string property, Color value) { colors[property] = value; }
     }
 

@@ -81,16 +81,6 @@ namespace UnityEngine
             position = position + rotation * translation;
         }
 
-        public Vector3 TransformPoint(Vector3 p) { return World.Point(p); }
-
-        public Vector3 InverseTransformPoint(Vector3 p) { return World.Inverse().Point(p); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true;
-            return false;
-        }
-
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
 
         internal Affine World
