@@ -246,6 +246,21 @@ public class UI : MonoBehaviour
     #endregion
 
     #region Robots
+    /// <summary>Lists the robots in the content as RobotItems, each with its id and index.</summary>
+    void ListRobots(Transform content)
+    {
+        Clear(content);
+        for (int i = 0; i < save.myRobots.Count; i++)
+        {
+            RobotItem item = Instantiate(robotItem, content).GetComponent<RobotItem>();
+            item.id = save.myRobots[i].avaFile;
+            item.robotID = i;
+            item.gm = gm;
+            item.ui = this;
+            ShowRobot(item, save.myRobots[i]);
+        }
+    }
+
     void ShowRobot(RobotItem item, MyRobots robot)
     {
         item.ava.sprite = gm.xml.LoadAvatar(robot.avaFile);
@@ -263,15 +278,7 @@ public class UI : MonoBehaviour
     public void OpenRobots()
     {
         sound.PlayOneShot(click);
-        Clear(robotsContent);
-        for (int i = 0; i < save.myRobots.Count; i++)
-        {
-            RobotItem item = Instantiate(robotItem, robotsContent).GetComponent<RobotItem>();
-            item.id = save.myRobots[i].avaFile;
-            item.gm = gm;
-            item.ui = this;
-            ShowRobot(item, save.myRobots[i]);
-        }
+        ListRobots(robotsContent);
         robotsPanel.SetActive(true);
     }
 
@@ -588,16 +595,7 @@ public class UI : MonoBehaviour
     {
         sound.PlayOneShot(click);
         currentOrder = orderID;
-        Clear(ordersRobotsContent);
-        for (int i = 0; i < save.myRobots.Count; i++)
-        {
-            RobotItem item = Instantiate(robotItem, ordersRobotsContent).GetComponent<RobotItem>();
-            item.id = save.myRobots[i].avaFile;
-            item.robotID = i;
-            item.gm = gm;
-            item.ui = this;
-            ShowRobot(item, save.myRobots[i]);
-        }
+        ListRobots(ordersRobotsContent);
         ordersRobotsPanel.SetActive(true);
     }
 
