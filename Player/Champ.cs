@@ -7,14 +7,6 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>A camera that photographs robots into a texture, off until asked.</summary>
-    static Transform AvatarCamera()
-    {
-        GameObject avatar = Lay.Hidden("AvatarCamera", null, typeof(Camera));
-        avatar.GetComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
-        return avatar.transform;
-    }
-
     /// <summary>The menu music, playing, and the fight music the championships fade between.</summary>
     static void Music(Transform t, out AudioSource menu, out AudioSource fight)
     {
@@ -38,13 +30,7 @@ public static partial class Scenes
     /// </summary>
     static void ChampFight()
     {
-        XML xml = Lay.Add<XML>("XML");
-        Lay.Add<Camera>("Main Camera", null, "MainCamera").transform.position = new Vector3(0f, 0f, -10f);
-        Manager gm = Lay.Add<Manager>("Manager", null, "Manager");
-        gm.xml = xml;
-        gm.parts = PartPrefabs();
-        gm.rttCamera = AvatarCamera();
-        gm.decal = Lay.Add<Decal2D>("Decal2D");
+        Manager gm = ManagerWithCameras(out _);
         gm.ui = Lay.Add<UI>("UI");
         gm.ui.enemySliderPanel = Lay.Hidden("enemySliderPanel", gm.ui.transform);
         gm.ui.enemySlider = Lay.Add<Slider>("enemySlider", gm.ui.enemySliderPanel.transform);

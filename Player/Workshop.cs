@@ -147,14 +147,13 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The Manager (tag Manager) with its UI, crane, welder and robot, the XML service, decals, the
-    /// main and avatar cameras and the part prefabs. Parts come down at dropCenter and dropPoints;
-    /// the crane waits with its claws over the last drop point.
+    /// The Manager (tag Manager) with the XML service, the part prefabs, decals and the avatar
+    /// camera, which photographs robots into a texture and is off until asked; and the main camera.
     /// </summary>
-    static Manager Workshop(Vector3 dropCenter, params Vector3[] dropPoints)
+    static Manager ManagerWithCameras(out Camera main)
     {
         XML xml = Lay.Add<XML>("XML");
-        Camera main = Lay.Add<Camera>("Main Camera", null, "MainCamera");
+        main = Lay.Add<Camera>("Main Camera", null, "MainCamera");
         main.transform.position = new Vector3(0f, 0f, -10f);
         Manager gm = Lay.Add<Manager>("Manager", null, "Manager");
         gm.xml = xml;
@@ -163,6 +162,16 @@ public static partial class Scenes
         avatar.GetComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
         gm.rttCamera = avatar.transform;
         gm.decal = Lay.Add<Decal2D>("Decal2D");
+        return gm;
+    }
+
+    /// <summary>
+    /// The Manager with its UI, crane, welder and robot. Parts come down at dropCenter and
+    /// dropPoints; the crane waits with its claws over the last drop point.
+    /// </summary>
+    static Manager Workshop(Vector3 dropCenter, params Vector3[] dropPoints)
+    {
+        Manager gm = ManagerWithCameras(out Camera main);
         gm.player = Lay.Add<PlayerController>("Player");
 
         UI ui = Lay.Add<UI>("UI");
