@@ -165,9 +165,12 @@ public static partial class Scenes
         return gm;
     }
 
+    /// <summary>Where the crane's body parks, as Manipulator.Return brings it back.</summary>
+    const float CraneParking = 5.31903f;
+
     /// <summary>
     /// The Manager with its UI, crane, welder and robot. Parts come down at dropCenter and
-    /// dropPoints; the crane waits with its claws over the last drop point.
+    /// dropPoints; the crane waits at its parking spot with its claws raised.
     /// </summary>
     static Manager Workshop(Vector3 dropCenter, params Vector3[] dropPoints)
     {
@@ -207,14 +210,16 @@ public static partial class Scenes
 
         Manipulator kran = Lay.Add<Manipulator>("Kran");
         gm.kran = kran;
-        Vector3 claws = dropPoints[dropPoints.Length - 1];
         kran.kran = Lay.Obj("kran", kran.transform, typeof(Rigidbody2D)).transform;
-        kran.kran.localPosition = new Vector3(claws.x, 0f, 0f);
+        kran.kran.localPosition = new Vector3(CraneParking, 0f, 0f);
         kran.kranRB = kran.kran.GetComponent<Rigidbody2D>();
-        kran.kranCircle = Lay.Obj("kranCircle", kran.transform, typeof(HingeJoint2D)).transform;
-        kran.kranCircle.localPosition = claws;
+        // full joystick drives the body at 50000 x deltaTime / (mass x drag), about 1.7 units a second
+        kran.kranRB.mass = 100f;
+        kran.kranRB.drag = 10f;
+        kran.kranCircle = Lay.Obj("kranCircle", kran.kran, typeof(HingeJoint2D)).transform;
         kran.kranJoint = kran.kranCircle.GetComponent<HingeJoint2D>();
-        kran.kranJoint.connectedAnchor = claws;
+        kran.kranJoint.connectedBody = kran.kranRB;
+        kran.kranJoint.connectedAnchor = new Vector2(0f, kran.maxY);
         kran.tubeSR = Lay.Add<SpriteRenderer>("tube", kran.kran);
         kran.tube = kran.tubeSR.transform;
         kran.leftIK = Lay.Obj("leftIK", kran.kranCircle).transform;
@@ -266,7 +271,7 @@ public static partial class Scenes
     static void Garage()
     {
         Vector3 center = new Vector3(3f, -4f, 0f);
-        Manager gm = Workshop(center, new Vector3(2.4f, -3.5f, 0f), new Vector3(3.3f, -3.5f, 0f), new Vector3(5.31903f, -3.5f, 0f));
+        Manager gm = Workshop(center, new Vector3(2.4f, -3.5f, 0f), new Vector3(3.3f, -3.5f, 0f), new Vector3(4.6f, -3.5f, 0f));
         Platform(gm, center);
         Lay.Add<Ads>("Ads");
 

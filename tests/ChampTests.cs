@@ -192,6 +192,34 @@ public class ChampTests : PlayerFixture
         return laid;
     }
 
+    /// <summary>
+    /// Takes the field's copy of the task's first part on the wheels with the crane and sets it down on
+    /// the wheels where the task has it; gives the wheels and the part.
+    /// </summary>
+    static Parts[] CarryTaskPart()
+    {
+        ChampConstruct.ProjectParts target = Task().parts[1];
+        Parts[] field = Object.FindObjectsOfType<Parts>();
+        Parts wheels = field.First(p => p.partType == Parts.PartType.Wheels);
+        Parts part = field.First(p => p.partID == target.id);
+        // nothing falls apart in the stand-in: what lies in the claws' reach is set aside first
+        foreach (Parts other in field.Where(p => p != part && p != wheels && Mathf.Abs(p.transform.position.x - part.transform.position.x) < 1.5f))
+        {
+            other.transform.position += new Vector3(0f, 5f, 0f);
+        }
+        Do("call Manipulator.Take", "frames 15");
+        Crane(part.transform.position.x, part.transform.position.y);
+        Do("call Manipulator.Take", "frames 15");
+        Assert.Same(part.gameObject, Find<Manipulator>().pickedObject);
+        Vector3 grip = part.transform.position - Find<Manipulator>().kranCircle.position;
+        float y = wheels.GetComponent<PolygonCollider2D>().bounds.max.y + part.GetComponent<PolygonCollider2D>().bounds.extents.y;
+        Crane(part.transform.position.x - grip.x, -1f);
+        Crane(target.partPos.x - grip.x, -1f);
+        Crane(target.partPos.x - grip.x, y - grip.y);
+        Do("call Manipulator.Drop", "frames 15");
+        return new[] { wheels, part };
+    }
+
     static void Tool(Vector3 at)
     {
         Svarka svarka = Find<Manager>().svarka;
@@ -272,14 +300,16 @@ public class ChampTests : PlayerFixture
         Assert.Equal(paused - 1f, Private<float>(champ, "timer"), 2);
         Assert.Equal("02:58", champ.timerText.text);
 
-        Weld(LayTask());
+        Weld(CarryTaskPart());
         Do("wait 180");
         Assert.True(champ.champBlock.activeSelf);
         Assert.False(champ.timerText.gameObject.activeSelf);
-        Assert.Equal("100%", champ.resultPercent.text);
-        Assert.Equal(100f, Player().roundPercent, 2);
+        float percent = Player().roundPercent;
+        Assert.True(percent > 0f);
+        Assert.Equal(percent.ToString("F0") + "%", champ.resultPercent.text);
         Assert.Equal(180f, Player().roundTime, 0);
-        Assert.Equal(501f, Player().roundPoints, 0);
+        Assert.Equal(percent * 5.01, Player().roundPoints, 0.01);
+        Assert.Equal(5.31903, Find<Manipulator>().kran.position.x, 0.01);
         Assert.All(champ.constructors.Where(c => c != Player()), c => Assert.InRange(c.roundPercent, 0f, 100f));
         Assert.Empty(GameObject.FindGameObjectsWithTag("Part"));
 

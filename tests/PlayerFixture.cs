@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -37,6 +38,27 @@ public abstract class PlayerFixture : Fixture
             Console.SetOut(old);
         }
         return output.ToString();
+    }
+
+    /// <summary>Drives the crane with the joystick, along and then up or down, until its claws stand at the point.</summary>
+    protected static void Crane(float x, float y)
+    {
+        Transform claws = Find<Manipulator>().kranCircle;
+        Steer("Horizontal", () => x - claws.position.x);
+        Steer("Vertical", () => y - claws.position.y);
+    }
+
+    /// <summary>Full stick for a frame to see how far it goes, then as much of it as is left, then back to rest.</summary>
+    static void Steer(string axis, Func<float> left)
+    {
+        float start = left();
+        Do("axis " + axis + " " + Math.Sign(start), "frames 1");
+        float perFrame = Math.Abs(start - left());
+        for (int i = 0; i < 200 && Math.Abs(left()) > 0.005f; i++)
+        {
+            Do("axis " + axis + " " + Mathf.Clamp(left() / perFrame, -1f, 1f).ToString(CultureInfo.InvariantCulture), "frames 1");
+        }
+        Do("axis " + axis + " 0", "frames 1");
     }
 
     protected static T Find<T>() where T : UnityEngine.Object

@@ -32,25 +32,34 @@ public class WorkshopTests : PlayerFixture
     }
 
     [Fact]
-    public void CraneTakesThePartUnderItsClawsAndDropsIt()
+    public void CraneCarriesAPartToTheRobot()
     {
-        Play("Garage", "frames 1", "call Manipulator.Take", "frames 15");
+        Play("Garage");
+        Parts[] parts = BringDown(0, 1);
+        Parts wheels = Of(parts, Parts.PartType.Wheels), battery = Of(parts, Parts.PartType.Battery);
         Manipulator kran = Gm().kran;
-        Assert.Equal(0.78f, kran.leftIK.localPosition.x, 3);
-        Parts battery = Of(BringDown(1), Parts.PartType.Battery);
-        Place(battery, 5.31903f, -3.5f);
+        Vector3 from = battery.transform.position;
+        Assert.True(kran.kran.position.x - from.x > 0.5f);
 
+        Crane(from.x, from.y);
         Do("call Manipulator.Take", "frames 15");
         Assert.Same(battery.gameObject, kran.pickedObject);
         Assert.Same(kran.kranCircle, battery.transform.parent);
         Assert.True(Gm().ui.partsPanel.activeSelf);
         Assert.Equal(Locale.GetDescription("itemname1"), Gm().ui.partsText.text);
 
+        // up, along to the wheels' right end, and down until it stands on them
+        Bounds top = wheels.GetComponent<PolygonCollider2D>().bounds;
+        Crane(from.x, -1.5f);
+        Crane(3.8f, -1.5f);
+        Crane(3.8f, top.max.y + battery.GetComponent<PolygonCollider2D>().bounds.extents.y);
         Do("call Manipulator.Drop", "frames 15");
         Assert.True(kran.pickedObject == null);
         Assert.True(battery.transform.parent == null);
         Assert.NotNull(battery.GetComponent<Rigidbody2D>());
         Assert.False(Gm().ui.partsPanel.activeSelf);
+        Assert.Equal(3.8f, battery.transform.position.x, 1);
+        Assert.True(battery.GetComponent<PolygonCollider2D>().IsTouching(wheels.GetComponent<PolygonCollider2D>()));
     }
 
     [Fact]

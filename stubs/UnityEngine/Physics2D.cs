@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's 2D physics: colliders, bodies and joints hold their values, and the
-// queries are answered geometrically on each enabled collider's world bounds. Nothing moves by itself.
+// queries are answered geometrically on each enabled collider's world bounds. No gravity and no simulation:
+// only a body with linear drag moves under a force, and a joint's connected anchor places its object.
 using System;
 using System.Collections.Generic;
 
@@ -146,11 +147,18 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public float mass = 1f;
+        public float drag;
         public bool isKinematic;
         public CollisionDetectionMode2D collisionDetectionMode;
 
-        /// <summary>Forces are taken and left unapplied: nothing moves by itself.</summary>
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) { }
+        /// <summary>
+        /// A body with linear drag moves this frame at the speed a steady force settles it at,
+        /// force / (mass x drag); other forces are taken and left unapplied.
+        /// </summary>
+        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+        {
+            if (mode == ForceMode2D.Force && drag > 0f && !isKinematic) transform.position += (Vector3)(force * (Time.deltaTime / (mass * drag)));
+        }
     }
 
     public struct JointMotor2D
@@ -166,7 +174,18 @@ namespace UnityEngine
 
     public class AnchoredJoint2D : Joint2D
     {
-        public Vector2 connectedAnchor;
+        Vector2 m_ConnectedAnchor;
+
+        /// <summary>Set on a joint with a connected body, puts the joint's object at that point in the body's space.</summary>
+        public Vector2 connectedAnchor
+        {
+            get { return m_ConnectedAnchor; }
+            set
+            {
+                m_ConnectedAnchor = value;
+                if (connectedBody) transform.position = connectedBody.transform.World.Point(value);
+            }
+        }
     }
 
     public class HingeJoint2D : AnchoredJoint2D
