@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -20,16 +21,20 @@ public static partial class Scenes
         gm.crab = Crab(gm.truck);
         gm.enemy = EnemyRobot(gm.parts, set, new Vector3(5.4f, -3.5f, 0f));
         gm.enemyBase = EnemyBase(new Vector3(6.5f, -3f, 0f));
-        Trigger<BackDoor>("BackDoor", gm.truck.transform, new Vector3(-2f, -3.5f, 0f));
-        Trigger<RobotActivator>("RobotActivator", gm.truck.transform, robotPoint);
+        // behind the truck bed, clear of the parts the truck unloads at partsloadPoint
+        Trigger<BackDoor>("BackDoor", gm.truck.transform, new Vector3(-3f, -3.5f, 0f));
+        RobotActivator activator = Trigger<RobotActivator>("RobotActivator", gm.truck.transform, robotPoint);
+        activator.startButton = Lay.Hidden("startButton", gm.ui.transform, typeof(Button));
+        activator.startButton.GetComponent<Button>().onClick.AddListener(gm.svarka.StartRobot);
     }
 
-    /// <summary>A trigger area in its place; the stand-in sends it no messages.</summary>
-    static void Trigger<T>(string name, Transform parent, Vector3 position) where T : Component
+    /// <summary>A trigger area in its place.</summary>
+    static T Trigger<T>(string name, Transform parent, Vector3 position) where T : Component
     {
         BoxCollider2D area = Lay.Obj(name, parent, typeof(BoxCollider2D), typeof(T)).GetComponent<BoxCollider2D>();
         area.isTrigger = true;
         area.transform.position = position;
+        return area.GetComponent<T>();
     }
 
     /// <summary>The pause, win and lose panels; the win panel lists the awards.</summary>

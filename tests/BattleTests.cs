@@ -142,12 +142,27 @@ public class BattleTests : PlayerFixture
     }
 
     [Fact]
-    public void RobotAwayFromTheTruckIsLostOnRunningAway()
+    public void StartButtonShowsWhileTheRobotIsAtTheTruckAndARobotAwayIsLostOnRunningAway()
     {
         Choose(11);
-        Fight("Battle11");
+        Play("Battle11", "wait 2");
+        GameObject start = Find<RobotActivator>().startButton;
+        Assert.NotNull(Gm().svarka.project);
+        Assert.False(start.activeSelf);
+        Do("wait 1", "call BattleTutorial.TutorialComplete");
+        Assert.NotNull(Gm().player.wheelsCtrl);
+        Assert.True(start.activeSelf);
+        Do("tap startButton", "frames 1");
+        Assert.True(Gm().player.wheelsCtrl == null);
+        Assert.True(start.activeSelf);
+        Do("tap startButton", "frames 1");
+        Assert.NotNull(Gm().player.wheelsCtrl);
+        Assert.True(start.activeSelf);
+
         // where driving would have taken it; the stand-in moves nothing
         Gm().player.wheelsCtrl.transform.position = new Vector3(6f, -3.5f, 0f);
+        Do("frames 1");
+        Assert.False(start.activeSelf);
         Do("call UI.Runaway");
         Assert.Null(Save().activeRobot);
         Assert.True(Save().bases1[0].isActive);

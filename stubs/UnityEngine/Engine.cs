@@ -49,6 +49,7 @@ namespace UnityEngine
             doomed.Clear();
             timed.Clear();
             loads.Clear();
+            Physics2D.inside.Clear();
             errors.Clear();
             activeScene = "";
             frame = 0;
@@ -71,7 +72,7 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Runs one frame: scene loading, Start, Update, coroutines, clip events, end-of-frame destroys.</summary>
+        /// <summary>Runs one frame: scene loading, Start, Update, trigger messages, coroutines, clip events, end-of-frame destroys.</summary>
         public static void Frame()
         {
             frame++;
@@ -99,6 +100,7 @@ namespace UnityEngine
             {
                 if (b.live && !b.destroyed && b is MonoBehaviour mb) Call(mb, "Update");
             }
+            Physics2D.SendTriggerMessages();
 
             foreach (Coroutine c in coroutines.ToArray()) Resume(c);
             coroutines.RemoveAll(c => c.done);
@@ -199,14 +201,14 @@ namespace UnityEngine
             }
         }
 
-        internal static MethodInfo Method(Type type, string name)
+        internal static MethodInfo Method(Type type, string name, params Type[] parameters)
         {
-            string key = type.FullName + "." + name;
+            string key = type.FullName + "." + name + "/" + parameters.Length;
             if (!methods.TryGetValue(key, out MethodInfo m))
             {
                 for (Type t = type; t != null && m == null; t = t.BaseType)
                 {
-                    m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 }
                 methods[key] = m;
             }
@@ -214,13 +216,13 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message method if the behaviour has it; an IEnumerator result runs as a coroutine.</summary>
-        internal static bool Call(MonoBehaviour target, string name)
+        internal static bool Call(MonoBehaviour target, string name, params object[] args)
         {
-            MethodInfo m = Method(target.GetType(), name);
+            MethodInfo m = Method(target.GetType(), name, Array.ConvertAll(args, a => a.GetType()));
             if (m == null) return false;
             try
             {
-                object result = m.Invoke(target, null);
+                object result = m.Invoke(target, args);
                 if (result is IEnumerator routine) StartCoroutine(target, routine);
             }
             catch (TargetInvocationException e)

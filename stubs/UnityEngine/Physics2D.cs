@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's 2D physics: colliders, bodies and joints hold their values, and the
-// queries are answered geometrically on each enabled collider's world bounds. No gravity and no simulation:
-// only a body with linear drag moves under a force, and a joint's connected anchor places its object.
+// queries are answered geometrically on each enabled collider's world bounds, as are the trigger messages.
+// No gravity and no simulation: only a body with linear drag moves under a force, and a joint's connected
+// anchor places its object.
 using System;
 using System.Collections.Generic;
 
@@ -297,6 +298,45 @@ namespace UnityEngine
         {
             foreach (Collider2D c in Colliders(layerMask)) if (c.bounds.Contains(point)) return c;
             return null;
+        }
+
+        /// <summary>What overlapped each trigger at the last frame's end.</summary>
+        internal static readonly Dictionary<Collider2D, List<Collider2D>> inside = new Dictionary<Collider2D, List<Collider2D>>();
+
+        /// <summary>
+        /// Sends each enabled trigger's object OnTriggerExit2D for what stopped overlapping it since the
+        /// last frame, then OnTriggerEnter2D for what started to; disabled behaviours get them too, as in
+        /// Unity. No collision messages.
+        /// </summary>
+        internal static void SendTriggerMessages()
+        {
+            List<Collider2D> all = new List<Collider2D>(Colliders(AllLayers));
+            Dictionary<Collider2D, List<Collider2D>> now = new Dictionary<Collider2D, List<Collider2D>>();
+            foreach (Collider2D t in all)
+            {
+                if (t.isTrigger) now[t] = all.FindAll(c => c != t && Gap(t.bounds, c.bounds) < 0f);
+            }
+            foreach (KeyValuePair<Collider2D, List<Collider2D>> pair in now)
+            {
+                if (!inside.TryGetValue(pair.Key, out List<Collider2D> before)) continue;
+                foreach (Collider2D c in before) if (!pair.Value.Contains(c)) Message(pair.Key, "OnTriggerExit2D", c);
+            }
+            foreach (KeyValuePair<Collider2D, List<Collider2D>> pair in now)
+            {
+                inside.TryGetValue(pair.Key, out List<Collider2D> before);
+                foreach (Collider2D c in pair.Value) if (before == null || !before.Contains(c)) Message(pair.Key, "OnTriggerEnter2D", c);
+            }
+            inside.Clear();
+            foreach (KeyValuePair<Collider2D, List<Collider2D>> pair in now) inside[pair.Key] = pair.Value;
+        }
+
+        static void Message(Collider2D trigger, string name, Collider2D other)
+        {
+            if (!trigger || !trigger.gameObject.activeInHierarchy) return;
+            foreach (Component c in trigger.gameObject.components.ToArray())
+            {
+                if (c is MonoBehaviour mb && !mb.destroyed) Engine.Call(mb, name, other);
+            }
         }
 
         /// <summary>Whether another collider the filter lets through touches this one.</summary>
