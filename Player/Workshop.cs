@@ -103,6 +103,10 @@ public static partial class Scenes
                 gun.bulletPoint.localPosition = new Vector3(-size.x / 2f, 0f, 0f);
                 gun.flash = Particles("flash", gun.bulletPoint, gun.gunType == GunController.GunType.Shotgun ? 4 : 2).GetComponent<ParticleSystem>();
                 gun.bullet = bullet;
+                // the prefab holds its part's figures, as PlayerController sets them when the robot starts
+                gun.fireRate = p.firerate;
+                gun.shootDistance = p.distance;
+                gun.damage = p.damage;
                 controller = gun;
                 break;
             case Parts.PartType.Shield:
@@ -275,29 +279,40 @@ public static partial class Scenes
         Platform(gm, center);
         Lay.Add<Ads>("Ads");
 
-        HoloProject holo = Lay.Add<HoloProject>("HoloProject");
+        // the hologram room: HoloProject destroys its own children (the robot copies) after each test,
+        // so the screens, lights and sound stand beside it
+        Transform room = Lay.Obj("HoloRoom", null).transform;
+        HoloProject holo = Lay.Add<HoloProject>("HoloProject", room);
         holo.transform.position = new Vector3(13.5f, -4f, 0f);
-        holo.holoLight = Lay.Obj("holoLight", holo.transform, typeof(SpriteRenderer));
+        holo.holoLight = Lay.Obj("holoLight", room, typeof(SpriteRenderer));
+        holo.holoLightPlayer = Lay.Add<SpriteRenderer>("holoLightPlayer", room);
+        holo.holoLightEnemy = Lay.Add<SpriteRenderer>("holoLightEnemy", room);
+        holo.sound = Lay.Add<AudioSource>("sound", room);
         holo.rttCamera = gm.rttCamera;
         holo.bullet = BulletPrefab<HoloBullet>("HoloBullet");
         holo.enemybullet = BulletPrefab<EnemyBullet>("EnemyBullet");
+        holo.enemybullet.GetComponent<EnemyBullet>().distance = 15f; // from the turrets past the hologram robot
         holo.turrets = Lay.Obj("turrets", null).transform;
         holo.turrets.position = new Vector3(25.65f, -2.3f, 0f);
         holo.turretOne = Lay.Obj("turretOne", holo.turrets, typeof(Animator), typeof(SpriteRenderer)).GetComponent<Animator>();
         holo.turretTwo = Lay.Obj("turretTwo", holo.turrets, typeof(Animator), typeof(SpriteRenderer)).GetComponent<Animator>();
         holo.turretThree = Lay.Obj("turretThree", holo.turrets, typeof(Animator), typeof(SpriteRenderer)).GetComponent<Animator>();
-        holo.testUI = Lay.Hidden("testUI", holo.transform);
+        holo.turretOneFlash = Lay.Add<ParticleSystem>("turretOneFlash", holo.turretOne.transform);
+        holo.turretTwoFlash = Lay.Add<ParticleSystem>("turretTwoFlash", holo.turretTwo.transform);
+        holo.turretThreeFlash = Lay.Add<ParticleSystem>("turretThreeFlash", holo.turretThree.transform);
+        holo.testUI = Lay.Hidden("testUI", room);
         foreach (string text in new[] { "speedText", "damageText", "firerateText", "distanceText", "resistanceText", "weightText" })
         {
             SetField(holo, text, Lay.Hidden(text, holo.testUI.transform, typeof(Text)).GetComponent<Text>());
         }
-        holo.robotdataPanel = Lay.Hidden("robotdataPanel", holo.transform);
+        holo.robotdataPanel = Lay.Hidden("robotdataPanel", room);
         holo.robotdataWindow = Lay.Obj("robotdataWindow", holo.robotdataPanel.transform);
         holo.robotnameWindow = Lay.Hidden("robotnameWindow", holo.robotdataPanel.transform);
         foreach (string text in new[] { "overallRating", "speedRating", "damageRating", "firerateRating", "distanceRating", "resistanceRating", "weightRating", "healthRating", "robotName" })
         {
             SetField(holo, text, Lay.Add<Text>(text, holo.robotdataWindow.transform));
         }
+        holo.robotAvatar = Lay.Add<Image>("robotAvatar", holo.robotdataWindow.transform);
         holo.robotNameInput = Lay.Add<Text>("robotNameInput", holo.robotnameWindow.transform);
 
         GarageTutorial tutorial = Lay.Add<GarageTutorial>("GarageTutorial");

@@ -191,7 +191,6 @@ public class UI : MonoBehaviour
             return;
         }
         skladPanel.SetActive(false);
-        gm.platform.myRobot = null;
         gm.platform.myParts = chosen;
         gm.platform.PlatformDownStart();
     }

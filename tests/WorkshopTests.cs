@@ -181,17 +181,30 @@ public class WorkshopTests : PlayerFixture
     }
 
     [Fact]
-    public void HologramRatesTheReworkedRobotAndSavesIt()
+    public void HologramShowsTheRatingsAndSavesTheRobot()
     {
-        Play("Garage", "call UI.OpenAddRobot", "frames 1", "call AddRobotItem.AddRobot", "wait 3", "call HoloProject.StartRobotHolo", "wait 26");
+        Play("Garage", "call UI.OpenAddRobot", "frames 1", "call AddRobotItem.AddRobot", "wait 3", "call HoloProject.StartRobotHolo", "wait 10");
+        // the gun's shots carry its part's figures and are gone after its distance
+        HoloBullet shot = null;
+        for (int i = 0; i < 30 && shot == null; i++)
+        {
+            Do("frames 1");
+            shot = Object.FindObjectsOfType<HoloBullet>().FirstOrDefault();
+        }
+        Assert.Equal(new[] { 15f, 5f }, new[] { shot.damage, shot.distance });
+        Do("frames 1");
+        Assert.True(shot == null);
+        // the turrets' shots reach the robot while its shield is tested
+        Do("wait 6");
+        Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "EnemyBulletHit(Clone)");
+
+        string[] shown = Do("wait 10", "texts").Split('\n');
+        foreach (string rating in new[] { "overallRating: 137", "speedRating: 9", "weightRating: 56", "healthRating: 74%", "resistanceRating: 670", "distanceRating: 5" })
+        {
+            Assert.Contains(rating, shown);
+        }
+        Assert.Contains(shown, line => line.StartsWith("robotName: ") && line.Length > "robotName: ".Length);
         HoloProject holo = Find<HoloProject>();
-        Assert.True(holo.robotdataPanel.activeSelf);
-        Assert.Equal("137", holo.overallRating.text);
-        Assert.Equal("9", holo.speedRating.text);
-        Assert.Equal("56", holo.weightRating.text);
-        Assert.Equal("74%", holo.healthRating.text);
-        Assert.Equal("670", holo.resistanceRating.text);
-        Assert.NotEqual("", holo.robotName.text);
 
         Do("call HoloProject.OpenRobotHoloName", "set HoloProject.robotNameInput.text ", "call HoloProject.CloseRobotHoloName");
         Assert.True(holo.robotnameWindow.activeSelf);
@@ -210,6 +223,31 @@ public class WorkshopTests : PlayerFixture
         Assert.True(Gm().svarka.project == null);
         Assert.True(Gm().ui.mainControls.activeSelf);
         Assert.True(Gm().kran.isActive);
+    }
+
+    [Fact]
+    public void ReworkWithAWarehousePartReplacesTheRobotAndTakesOnlyThatPart()
+    {
+        Play("Garage", "call UI.OpenAddRobot", "frames 1", "call AddRobotItem.AddRobot", "wait 3");
+        int others = Save().myParts.Where(p => p.id == 4).Sum(p => p.count), all = Save().myParts.Sum(p => p.count);
+        Parts other = Of(BringDown(4), Parts.PartType.Other);
+        Transform robot = Gm().svarka.project;
+        Assert.NotNull(robot);
+        Place(other, 4.4f, -4f);
+        Do("call UI.SwitchTools", "frames 1");
+        Tool(3.9f, -4.2f);
+        Do("call Svarka.SvarkaOn");
+        Tool(4.4f, -4f);
+        Do("call Svarka.SvarkaOff");
+        Assert.Same(robot, other.transform.parent);
+
+        Do("call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.SaveRobotHolo", "wait 3");
+        MyRobots saved = Save().myRobots.Single();
+        Assert.Equal(4, saved.other.id);
+        Assert.Equal(150f, saved.otherHealth);
+        Assert.Equal(66f, saved.weightRating);
+        Assert.Equal(others - 1, Save().myParts.Where(p => p.id == 4).Sum(p => p.count));
+        Assert.Equal(all - 1, Save().myParts.Sum(p => p.count));
     }
 
     [Fact]
