@@ -104,24 +104,34 @@ public static class Program
         throw new ArgumentException("no type " + name);
     }
 
-    /// <summary>The first component of the type on an active object.</summary>
-    static Component First(string typeName)
+    /// <summary>
+    /// The first component of the type on an active object; Type[i] picks the i-th, in the order
+    /// texts lists them (a list's rows).
+    /// </summary>
+    static Component Pick(string typeName)
     {
+        int index = 0, bracket = typeName.IndexOf('[');
+        if (bracket >= 0)
+        {
+            index = int.Parse(typeName.Substring(bracket + 1, typeName.IndexOf(']') - bracket - 1), CultureInfo.InvariantCulture);
+            typeName = typeName.Substring(0, bracket);
+        }
         Type type = FindType(typeName);
-        foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>()) if (type.IsInstanceOfType(c)) return c;
-        throw new ArgumentException("no active " + typeName);
+        Component[] active = UnityEngine.Object.FindObjectsOfType<Component>().Where(type.IsInstanceOfType).ToArray();
+        if (index >= active.Length) throw new ArgumentException("no active " + typeName + (bracket >= 0 ? "[" + index + "]" : ""));
+        return active[index];
     }
 
-    /// <summary>Calls the method on the first active component of the type, as a wired click does.</summary>
+    /// <summary>Calls the public method on the active component of the type, as a wired click does.</summary>
     static void Call(string rest)
     {
         string[] parts = rest.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
         int dot = parts[0].LastIndexOf('.');
-        Component target = First(parts[0].Substring(0, dot));
+        Component target = Pick(parts[0].Substring(0, dot));
         string name = parts[0].Substring(dot + 1);
         string argText = parts.Length > 1 ? parts[1] : "";
         string[] args = argText.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-        MethodInfo[] methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+        MethodInfo[] methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
             .Where(m => m.Name == name).ToArray();
         if (methods.Length == 0) throw new ArgumentException("no method " + parts[0]);
         MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length)
@@ -148,11 +158,11 @@ public static class Program
         assign(owner, Parse(parts.Length > 1 ? parts[1] : "", type));
     }
 
-    /// <summary>Follows a dotted path of fields, properties and [i] indexes from Type's first active component.</summary>
+    /// <summary>Follows a dotted path of fields, properties and [i] indexes from Type's (or Type[i]'s) active component.</summary>
     static object Walk(string path, out object owner, out Action<object, object> assign, out Type type)
     {
         string[] segs = path.Split('.');
-        object value = First(segs[0]);
+        object value = Pick(segs[0]);
         owner = null;
         assign = null;
         type = value.GetType();

@@ -61,6 +61,9 @@ public static partial class Scenes
         Transform settings = menu.settingsPanel.transform, shop = menu.shopPanel.transform;
         menu.sfxSlider = Lay.Add<Slider>("sfxSlider", settings);
         menu.musicSlider = Lay.Add<Slider>("musicSlider", settings);
+        menu.sfxSlider.value = menu.musicSlider.value = 1f;
+        menu.sfxSlider.onValueChanged.AddListener(v => menu.VolumeSFX());
+        menu.musicSlider.onValueChanged.AddListener(v => menu.VolumeMusic());
         menu.langDrop = Lay.Add<Dropdown>("langDrop", settings);
         menu.noadsButton = Lay.Add<Button>("noadsButton", shop);
         menu.noadsCost = Lay.Add<Text>("noadsCost", shop);
@@ -112,6 +115,8 @@ public static partial class Scenes
         map.ads = Lay.Add<Ads>("Ads");
 
         map.pages = Lay.Many("pages", 4, t);
+        map.pagesCounter = Lay.Add<Text>("pagesCounter", t);
+        map.pagesCounter.text = "1/4";
         map.lockers = new GameObject[4];
         for (int i = 0; i < 4; i++)
         {
@@ -152,17 +157,20 @@ public static partial class Scenes
         map.champConstructPanel = Lay.Hidden("champConstructPanel", t);
         map.trashPanel = Lay.Hidden("trashPanel", t);
         map.botsSlider = Lay.Add<Slider>("botsSlider", map.trashPanel.transform);
+        map.botsSlider.onValueChanged.AddListener(v => map.ChangeBots());
 
         MapTutorial tutorial = Lay.Add<MapTutorial>("MapTutorial");
         map.tutorial = tutorial;
-        map.tutorialMngr = tutorial.tutorial = Tutorial(tutorial.transform, 14, 11,
-            1, "TutorialTrash", 5, "TutorialBase1", 10, "TutorialAddToTruck", 11, "TutorialChooseRobot", 12, "TutorialToBase", 13, "TutorialComplete");
+        // the 13 instructions the map's code names: the last one points at the start button, and ends it
+        map.tutorialMngr = tutorial.tutorial = Tutorial(tutorial.transform, 13, 11,
+            1, "TutorialTrash", 5, "TutorialBase1", 10, "TutorialAddToTruck", 11, "TutorialChooseRobot", 12, "TutorialToBase", 12, "TutorialComplete");
         tutorial.smallModule = Lay.Hidden("smallModule", tutorial.transform);
         tutorial.addrobot = map.addRobotButton;
         tutorial.part1 = map.addPartButton[0];
         tutorial.part2 = map.addPartButton[1];
         tutorial.part3 = map.addPartButton[2];
         tutorial.part4 = map.addPartButton[3];
+        tutorial.truckyes = map.startButton;
     }
 
     /// <summary>

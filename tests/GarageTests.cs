@@ -14,17 +14,16 @@ public class GarageTests : PlayerFixture
     public void ChosenPartsComeDownOnThePlatform()
     {
         Play("Garage", "call UI.OpenSklad", "frames 1");
-        SkladItem[] items = Ui().skladContent.GetComponentsInChildren<SkladItem>();
+        SkladItem[] items = UnityEngine.Object.FindObjectsOfType<SkladItem>();
         Assert.Equal(Save().myParts.Count, items.Length);
-        SkladItem battery = items.First(i => i.id == 1);
+        int row = Array.FindIndex(items, i => i.id == 1);
+        SkladItem battery = items[row];
         Assert.Equal("2", battery.maxCount.ToString());
         Assert.Equal(Locale.GetDescription("health") + ": 100%", battery.itemHealth.text);
-        battery.Minus();
-        battery.Plus();
-        battery.Plus();
-        battery.Plus();
+        string tap = "call SkladItem[" + row + "].";
+        Do(tap + "Minus", tap + "Plus", tap + "Plus", tap + "Plus");
         Assert.Equal("2/2", battery.itemCounter.text);
-        items.First(i => i.id == 0).Plus();
+        Do("call SkladItem[" + Array.FindIndex(items, i => i.id == 0) + "].Plus");
 
         Do("call UI.SkladToPlatform", "wait 1.2");
         Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Parts>().Count(p => p.partType != Parts.PartType.ShieldAura));
@@ -44,7 +43,7 @@ public class GarageTests : PlayerFixture
         Assert.Equal(42, Save().repairKits);
         Assert.Equal(2, Count(2, 92f));
         Assert.Equal(4, Count(2, 150f));
-        Do("call UI.Start");
+        Play("Garage");
         Assert.Equal("42", Ui().kitsText.text);
     }
 

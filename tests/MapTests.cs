@@ -35,7 +35,7 @@ public class MapTests : PlayerFixture
     public void PagesTurnWithinTheirCount()
     {
         Play("Map", "call Map.PrevPage");
-        Assert.Equal("", Map().pagesCounter.text);
+        Assert.Equal("1/4", Map().pagesCounter.text);
         for (int i = 0; i < 5; i++) Do("call Map.NextPage");
         Assert.Equal("4/4", Map().pagesCounter.text);
         Assert.True(Map().pages[3].activeSelf);
@@ -107,7 +107,7 @@ public class MapTests : PlayerFixture
     {
         Play("Map", "call Map.OpenTrash 2", "call Map.AddBots");
         Assert.Empty(Save().trash2);
-        Do("set Map.botsSlider.value 3", "call Map.ChangeBots");
+        Do("set Map.botsSlider.value 3");
         Assert.Equal("3/4", Map().botsCurrentCounter.text);
         Do("call Map.AddBots");
         Assert.Equal(3, Save().trash2.Count);
@@ -121,12 +121,22 @@ public class MapTests : PlayerFixture
     }
 
     [Fact]
-    public void TutorialRunsOnTheFirstVisitOnly()
+    public void TutorialLeadsToTheFirstBaseOnTheFirstVisitOnly()
     {
         Play("Map");
         Assert.Equal(0, Map().tutorialMngr.ActiveTutorialIndex);
-        for (int i = 0; i < 13; i++) Do("call TutorialMasterManager.NextStage");
+        for (int i = 0; i < 5; i++) Do("call TutorialMasterManager.NextStage");
+        Do("call Map.OpenBase 11");
+        for (int i = 0; i < 5; i++) Do("call TutorialMasterManager.NextStage");
+        // the truck waits for a robot: its start button is locked
+        Assert.DoesNotContain("scene: Loading", Do("tap startButton", "frames 2"));
+        Do("tap addRobotButton", "frames 1");
+        Assert.Equal(11, Map().tutorialMngr.ActiveStageIndex);
+        Do("call RobotItem.ChooseRobot");
+        Assert.Equal(12, Map().tutorialMngr.ActiveStageIndex);
         Assert.Equal(1, PlayerPrefs.GetInt("Tutorial2"));
+        Assert.Contains("scene: Loading", Do("tap startButton", "frames 2"));
+
         Play("Map");
         Assert.Equal(-1, Map().tutorialMngr.ActiveTutorialIndex);
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Purchasing;
@@ -7,6 +8,7 @@ using Xunit;
 public class MenuTests : PlayerFixture
 {
     static XML Save() { return Find<MainMenu>().xml; }
+    static string ProductId(string field) { return (string)typeof(MainMenu).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
 
     [Fact]
     public void FirstRunMakesTheSaveAndTellsTheStory()
@@ -29,8 +31,7 @@ public class MenuTests : PlayerFixture
     public void LanguageAndVolumesAreKept()
     {
         Play("MainMenu", "call MainMenu.OpenSettings", "set MainMenu.langDrop.value 1",
-            "set MainMenu.musicSlider.value 0.5", "call MainMenu.VolumeMusic",
-            "set MainMenu.sfxSlider.value 0", "call MainMenu.VolumeSFX", "call MainMenu.CloseSettings");
+            "set MainMenu.musicSlider.value 0.5", "set MainMenu.sfxSlider.value 0", "call MainMenu.CloseSettings");
         MainMenu menu = Find<MainMenu>();
         Assert.Equal(Locale.GetDescription("play"), GameObject.Find("playLabel").GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal(Locale.Lang.RU, Locale.currentLanguage);
@@ -42,8 +43,12 @@ public class MenuTests : PlayerFixture
         Assert.Equal(-80f, sfx);
 
         Play("MainMenu");
-        Assert.Equal(1, Find<MainMenu>().langDrop.value);
-        Assert.Equal(0.5f, Find<MainMenu>().musicSlider.value);
+        menu = Find<MainMenu>();
+        Assert.Equal(1, menu.langDrop.value);
+        Assert.Equal(0.5f, menu.musicSlider.value);
+        Assert.True(menu.musicMixer.GetFloat("Vol", out music) && menu.sfxMixer.GetFloat("Vol", out sfx));
+        Assert.Equal(-12.04f, music, 2);
+        Assert.Equal(-80f, sfx);
     }
 
     [Fact]
@@ -91,8 +96,8 @@ public class MenuTests : PlayerFixture
         Assert.False(Save().tbotxml.noads);
 
         // only a test pays
-        menu.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition("trashbot.coins300", ProductType.Consumable))));
-        menu.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition("trashbot.noads", ProductType.NonConsumable))));
+        menu.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition(ProductId("kProductIDCoins300"), ProductType.Consumable))));
+        menu.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition(ProductId("kProductIDNoAds"), ProductType.NonConsumable))));
         Assert.Equal(375, Save().tbotxml.coins);
         Assert.True(Save().tbotxml.noads);
         Do("call MainMenu.OpenShop");

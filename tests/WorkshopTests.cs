@@ -12,8 +12,8 @@ public class WorkshopTests : PlayerFixture
     static Parts[] BringDown(params int[] ids)
     {
         Do("call UI.OpenSklad", "frames 1");
-        SkladItem[] items = Find<UI>().skladContent.GetComponentsInChildren<SkladItem>();
-        foreach (int id in ids) items.First(i => i.id == id).Plus();
+        SkladItem[] items = Object.FindObjectsOfType<SkladItem>();
+        foreach (int id in ids) Do("call SkladItem[" + System.Array.FindIndex(items, i => i.id == id) + "].Plus");
         Do("call UI.SkladToPlatform", "wait 3");
         return Object.FindObjectsOfType<Parts>();
     }

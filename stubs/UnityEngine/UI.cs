@@ -22,6 +22,21 @@ namespace UnityEngine.Events
             foreach (UnityAction a in listeners.ToArray()) a();
         }
     }
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    /// <summary>Holds the listeners added at run time, called with a value.</summary>
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0);
+        }
+    }
 }
 
 namespace UnityEngine.UI
@@ -62,12 +77,27 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        public class SliderEvent : Events.UnityEvent<float>
+        {
+        }
+
         public float minValue;
         public float maxValue = 1f;
+        public SliderEvent onValueChanged = new SliderEvent();
         float m_Value;
 
-        /// <summary>Kept within minValue..maxValue.</summary>
-        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, minValue, maxValue); } }
+        /// <summary>Kept within minValue..maxValue; a change calls onValueChanged with the new value, as a drag does.</summary>
+        public float value
+        {
+            get { return m_Value; }
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (v == m_Value) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
     }
 
     public class Dropdown : Selectable
