@@ -147,7 +147,7 @@ public static class Program
         GameObject go = UnityEngine.Object.FindObjectsOfType<Button>().Select(b => b.gameObject).FirstOrDefault(g => g.name == name);
         if (go == null) throw new ArgumentException("no active button " + name);
         Button button = go.GetComponent<Button>();
-        if (button.enabled && button.interactable) button.onClick.Invoke();
+        if (button.enabled) button.onClick.Invoke();
     }
 
     static void Set(string rest)

@@ -33,7 +33,7 @@ public class MenuTests : PlayerFixture
         Play("MainMenu", "call MainMenu.OpenSettings", "set MainMenu.langDrop.value 1",
             "set MainMenu.musicSlider.value 0.5", "set MainMenu.sfxSlider.value 0", "call MainMenu.CloseSettings");
         MainMenu menu = Find<MainMenu>();
-        Assert.Equal(Locale.GetDescription("play"), GameObject.Find("playLabel").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Contains("playLabel: " + Locale.GetDescription("play") + "\n", Do("texts"));
         Assert.Equal(Locale.Lang.RU, Locale.currentLanguage);
         Assert.Equal("RU", PlayerPrefs.GetString("Lang"));
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("MusicVol"));

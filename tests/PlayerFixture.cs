@@ -63,6 +63,7 @@ public abstract class PlayerFixture : Fixture
 
     protected static T Find<T>() where T : UnityEngine.Object
     {
-        return UnityEngine.Object.FindObjectOfType<T>();
+        T[] active = UnityEngine.Object.FindObjectsOfType<T>();
+        return active.Length > 0 ? active[0] : null;
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
         IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13
@@ -19,15 +17,12 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         English = 10,
-        Russian = 30,
-        Unknown = 42
+        Russian = 30
     }
 
     public enum NetworkReachability
     {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
+        NotReachable
     }
 
     public static class Application

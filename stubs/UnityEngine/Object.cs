@@ -49,11 +49,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.dontDestroy = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Engine.Clone(original, null, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return Engine.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
@@ -80,12 +75,6 @@ namespace UnityEngine
                 foreach (Component c in go.components) if (c is T t && !c.destroyed) found.Add(t);
             }
             return found.ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
         }
     }
 
@@ -168,12 +157,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -222,12 +205,6 @@ namespace UnityEngine
             if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
         }
 
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.Live()) if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
-
         /// <summary>The first active object with the tag, or null.</summary>
         public static GameObject FindGameObjectWithTag(string tag)
         {
@@ -254,7 +231,6 @@ namespace UnityEngine
 
         public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }

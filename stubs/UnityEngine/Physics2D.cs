@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum CollisionDetectionMode2D
     {
-        Discrete,
         Continuous
     }
 
@@ -47,7 +46,6 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform { get { return collider ? collider.transform : null; } }
 
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
@@ -191,8 +189,6 @@ namespace UnityEngine
 
     public class HingeJoint2D : AnchoredJoint2D
     {
-        public bool useMotor;
-        public JointMotor2D motor;
     }
 
     public class WheelJoint2D : AnchoredJoint2D
@@ -291,12 +287,6 @@ namespace UnityEngine
                 foreach (Vector2 s in new[] { size / 2f, -size / 2f, new Vector2(size.x, -size.y) / 2f, new Vector2(-size.x, size.y) / 2f }) box.Encapsulate(point + (Vector2)(r * s));
             }
             foreach (Collider2D c in Colliders(layerMask)) if (Gap(box, c.bounds) < 0f) return c;
-            return null;
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (Collider2D c in Colliders(layerMask)) if (c.bounds.Contains(point)) return c;
             return null;
         }
 

@@ -9,9 +9,7 @@ namespace UnityEngine
 {
     public enum SpriteMaskInteraction
     {
-        None,
-        VisibleInsideMask,
-        VisibleOutsideMask
+        VisibleInsideMask
     }
 
     public class Material : Object
@@ -228,13 +226,11 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         internal Color startColor = Color.white;
-        [NonSerialized] bool playing;
 
-        public bool isPlaying { get { return playing; } }
         public MainModule main { get { return new MainModule(this); } }
 
-        public void Play() { playing = true; }
-        public void Stop() { playing = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Emit(int count) { }
 
         public struct MainModule
@@ -288,7 +284,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
-        public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
 
         internal override void EngineStart() { Play(""); }
 

@@ -36,8 +36,6 @@ namespace UnityEngine
             set { rotation = Quaternion.AngleAxis(Mathf.Atan2(value.y, value.x) * Mathf.Rad2Deg, Vector3.forward); }
         }
 
-        public Vector3 up { get { return rotation * Vector3.up; } }
-
         public Transform parent
         {
             get { return m_Parent; }
@@ -49,8 +47,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {

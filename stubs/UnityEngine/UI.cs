@@ -61,12 +61,7 @@ namespace UnityEngine.UI
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
-    public class Selectable : Behaviour
-    {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable
+    public class Button : Behaviour
     {
         public class ButtonClickedEvent : Events.UnityEvent
         {
@@ -75,24 +70,23 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
-    public class Slider : Selectable
+    public class Slider : Behaviour
     {
         public class SliderEvent : Events.UnityEvent<float>
         {
         }
 
-        public float minValue;
         public float maxValue = 1f;
         public SliderEvent onValueChanged = new SliderEvent();
         float m_Value;
 
-        /// <summary>Kept within minValue..maxValue; a change calls onValueChanged with the new value, as a drag does.</summary>
+        /// <summary>Kept within 0..maxValue; a change calls onValueChanged with the new value, as a drag does.</summary>
         public float value
         {
             get { return m_Value; }
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp(value, 0f, maxValue);
                 if (v == m_Value) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);
@@ -100,7 +94,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    public class Dropdown : Behaviour
     {
         public int value;
     }
