@@ -7,14 +7,32 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>The menu music, playing, and the fight music the championships fade between.</summary>
-    static void Music(Transform t, out AudioSource menu, out AudioSource fight)
+    /// <summary>
+    /// What both championships lay alike: the block with its title and list, the player's controls,
+    /// the result panel, the area decals, and the menu music, playing, and the fight music they
+    /// fade between. Gives the block.
+    /// </summary>
+    static Transform ChampParts(MonoBehaviour champ)
     {
-        menu = Lay.Add<AudioSource>("menuMusic", t);
+        Transform t = champ.transform;
+        GameObject champBlock = Lay.Obj("champBlock", t);
+        SetField(champ, "champBlock", champBlock);
+        SetField(champ, "fightTitle", Lay.Add<Text>("fightTitle", champBlock.transform));
+        SetField(champ, "content", Lay.Obj("content", champBlock.transform).transform);
+        SetField(champ, "playerControls", Lay.Hidden("playerControls", t));
+        GameObject complete = Lay.Hidden("completePanel", t);
+        SetField(champ, "completePanel", complete);
+        SetField(champ, "completePlace", Lay.Add<Text>("completePlace", complete.transform));
+        SetField(champ, "completeAwards", Lay.Add<Text>("completeAwards", complete.transform));
+        SetField(champ, "decals", new Sprite[4]);
+        AudioSource menu = Lay.Add<AudioSource>("menuMusic", t);
         menu.loop = true;
         menu.Play();
-        fight = Lay.Add<AudioSource>("fightMusic", t);
+        AudioSource fight = Lay.Add<AudioSource>("fightMusic", t);
         fight.loop = true;
+        SetField(champ, "menuMusic", menu);
+        SetField(champ, "fightMusic", fight);
+        return champBlock.transform;
     }
 
     static Animator ClipEvents<T>(Transform parent, params object[] events) where T : Component
@@ -59,21 +77,12 @@ public static partial class Scenes
         champ.fightItem = Lay.Prefab("ChampFightItem", typeof(RectTransform), typeof(Text), typeof(ChampFightItem));
         champ.playoffItem = Item<PlayoffItem>("PlayoffItem");
 
-        champ.champBlock = Lay.Obj("champBlock", t);
-        Transform block = champ.champBlock.transform;
-        champ.fightTitle = Lay.Add<Text>("fightTitle", block);
-        champ.content = Lay.Obj("content", block).transform;
+        Transform block = ChampParts(champ);
         champ.fightButton = Lay.Add<Button>("fightButton", block);
         Lay.Add<Text>("fightButtonShadow", champ.fightButton.transform);
         Lay.Add<Text>("fightButtonText", champ.fightButton.transform);
         champ.versusPlayer = Lay.Add<VersusBlock>("versusPlayer", block);
         champ.versusEnemy = Lay.Add<VersusBlock>("versusEnemy", block);
-        champ.playerControls = Lay.Hidden("playerControls", t);
-        champ.completePanel = Lay.Hidden("completePanel", t);
-        champ.completePlace = Lay.Add<Text>("completePlace", champ.completePanel.transform);
-        champ.completeAwards = Lay.Add<Text>("completeAwards", champ.completePanel.transform);
-        champ.decals = new Sprite[4];
-        Music(t, out champ.menuMusic, out champ.fightMusic);
         champ.anim = ClipEvents<ChampFightEvents>(t, "Versus", 0.5f, "VSsound",
             "Fight", 0.5f, "CounterSound", "Fight", 1.5f, "CounterSound", "Fight", 2.5f, "CounterSound",
             "Fight", 3.5f, "FightSound", "Fight", 3.6f, "Battle");
@@ -98,11 +107,8 @@ public static partial class Scenes
         champ.tempPoint.position = new Vector3(30f, 10f, 0f);
         champ.rttCamera = gm.rttCamera;
 
-        champ.champBlock = Lay.Obj("champBlock", t);
-        Transform block = champ.champBlock.transform;
-        champ.fightTitle = Lay.Add<Text>("fightTitle", block);
+        Transform block = ChampParts(champ);
         champ.roundState = Lay.Add<Text>("roundState", block);
-        champ.content = Lay.Obj("content", block).transform;
         champ.constructItem = Item<Text>("ConstructItem");
         champ.nextButton = Lay.Add<Button>("nextButton", block);
         champ.nextButtonText = Lay.Add<Text>("nextButtonText", champ.nextButton.transform);
@@ -118,16 +124,10 @@ public static partial class Scenes
         champ.groupUDs = Lay.Many<Image>("groupUDs", 8, group);
         champ.defNameColor = Color.white;
 
-        champ.playerControls = Lay.Hidden("playerControls", t);
         champ.timerText = Lay.Hidden("timerText", t, typeof(Text)).GetComponent<Text>();
         champ.taskConstant = Lay.Hidden("taskConstant", t);
         champ.taskAvaConstant = Lay.Add<Image>("taskAvaConstant", champ.taskConstant.transform);
         champ.startrobotPanel = Lay.Hidden("startrobotPanel", t);
-        champ.completePanel = Lay.Hidden("completePanel", t);
-        champ.completePlace = Lay.Add<Text>("completePlace", champ.completePanel.transform);
-        champ.completeAwards = Lay.Add<Text>("completeAwards", champ.completePanel.transform);
-        champ.decals = new Sprite[4];
-        Music(t, out champ.menuMusic, out champ.fightMusic);
         champ.anim = ClipEvents<ChampConstructEvents>(t, "ShowGroup", 0.5f, "GroupSound", "Checking", 0.5f, "CheckSound",
             "StartCounter", 0.5f, "CounterSound", "StartCounter", 1.5f, "CounterSound", "StartCounter", 2.5f, "CounterSound",
             "StartCounter", 3.5f, "FightSound", "StartCounter", 3.6f, "StartRound");

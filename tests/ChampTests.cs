@@ -220,13 +220,6 @@ public class ChampTests : PlayerFixture
         return new[] { wheels, part };
     }
 
-    static void Tool(Vector3 at)
-    {
-        Svarka svarka = Find<Manager>().svarka;
-        svarka.svarkaBase.position = new Vector3(at.x, svarka.svarkaBase.position.y, 0f);
-        svarka.svarkaTool.position = new Vector3(at.x, at.y, 0f);
-    }
-
     /// <summary>Welds each laid part to an earlier one it stands on, from centre to centre.</summary>
     static void Weld(Parts[] laid)
     {
@@ -235,10 +228,7 @@ public class ChampTests : PlayerFixture
         {
             PolygonCollider2D part = laid[i].GetComponent<PolygonCollider2D>();
             Parts under = laid.Take(i).First(p => p.GetComponent<PolygonCollider2D>().Distance(part).distance <= 0.01f);
-            Tool(under.GetComponent<PolygonCollider2D>().bounds.center);
-            Do("call Svarka.SvarkaOn");
-            Tool(part.bounds.center);
-            Do("call Svarka.SvarkaOff");
+            Weld(under.GetComponent<PolygonCollider2D>().bounds.center, part.bounds.center);
         }
     }
 

@@ -61,6 +61,22 @@ public abstract class PlayerFixture : Fixture
         Do("axis " + axis + " 0", "frames 1");
     }
 
+    /// <summary>Welds from one point to another, the welder's tool put at each as the joystick would bring it there.</summary>
+    protected static void Weld(Vector2 from, Vector2 to)
+    {
+        Tool(from);
+        Do("call Svarka.SvarkaOn");
+        Tool(to);
+        Do("call Svarka.SvarkaOff");
+    }
+
+    static void Tool(Vector2 at)
+    {
+        Svarka svarka = Find<Svarka>();
+        svarka.svarkaBase.position = new Vector3(at.x, svarka.svarkaBase.position.y, 0f);
+        svarka.svarkaTool.position = at;
+    }
+
     protected static T Find<T>() where T : UnityEngine.Object
     {
         T[] active = UnityEngine.Object.FindObjectsOfType<T>();

@@ -23,14 +23,6 @@ public class WorkshopTests : PlayerFixture
     /// <summary>Sets the part where gravity would have left it; the stand-in moves nothing.</summary>
     static void Place(Parts part, float x, float y) { part.transform.position = new Vector3(x, y, 0f); }
 
-    /// <summary>Puts the welder's tool at the point, as the joystick would bring it there.</summary>
-    static void Tool(float x, float y)
-    {
-        Svarka svarka = Gm().svarka;
-        svarka.svarkaBase.position = new Vector3(x, svarka.svarkaBase.position.y, 0f);
-        svarka.svarkaTool.position = new Vector3(x, y, 0f);
-    }
-
     [Fact]
     public void CraneCarriesAPartToTheRobot()
     {
@@ -99,39 +91,24 @@ public class WorkshopTests : PlayerFixture
         Place(gun, 8f, -1f);
         Place(battery, 5f, -3.5f);
         Place(shield, 6f, -3.5f);
-        Tool(5f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(6f, -3.5f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(5f, -3.5f), new Vector2(6f, -3.5f));
         Assert.Equal(error + Locale.GetDescription("svarkaWarning4"), Gm().ui.svarkaWarning.text);
 
         Place(battery, 3.3f, -3.5f);
-        Tool(3.3f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(3.3f, -4.1f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(3.3f, -3.5f), new Vector2(3.3f, -4.1f));
         Assert.NotNull(Gm().svarka.project);
 
         Place(shield, 6f, -3.5f);
         Place(gun, 6f, -2.5f);
-        Tool(6f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(6f, -2.5f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(6f, -3.5f), new Vector2(6f, -2.5f));
         Assert.Equal(error + Locale.GetDescription("svarkaWarning2"), Gm().ui.svarkaWarning.text);
 
         Parts second = Object.Instantiate(Gm().parts[1], new Vector3(3.3f, -2.4f, 0f), Quaternion.identity).GetComponent<Parts>();
-        Tool(3.3f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(3.3f, -2.4f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(3.3f, -3.5f), new Vector2(3.3f, -2.4f));
         Assert.Equal(error + Locale.GetDescription("svarkaWarning1"), Gm().ui.svarkaWarning.text);
 
         Place(second, 2.0f, -3.5f);
-        Tool(2.0f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(2.0f, -4.1f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(2.0f, -3.5f), new Vector2(2.0f, -4.1f));
         Assert.Equal(error + Locale.GetDescription("svarkaWarning3"), Gm().ui.svarkaWarning.text);
         Assert.Equal(2, Gm().svarka.project.childCount);
     }
@@ -143,10 +120,8 @@ public class WorkshopTests : PlayerFixture
         Parts[] parts = BringDown(0, 3);
         Place(Of(parts, Parts.PartType.Gun), 3.3f, -3.5f);
         Do("call UI.SwitchTools", "frames 1");
-        Tool(3.3f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(3.3f, -4.1f);
-        Do("call Svarka.SvarkaOff", "call Svarka.StartRobot", "frames 1");
+        Weld(new Vector2(3.3f, -3.5f), new Vector2(3.3f, -4.1f));
+        Do("call Svarka.StartRobot", "frames 1");
         Assert.True(Gm().player.wheelsCtrl == null);
         Assert.False(Gm().ui.robotControls.activeSelf);
     }
@@ -235,10 +210,7 @@ public class WorkshopTests : PlayerFixture
         Assert.NotNull(robot);
         Place(other, 4.4f, -4f);
         Do("call UI.SwitchTools", "frames 1");
-        Tool(3.9f, -4.2f);
-        Do("call Svarka.SvarkaOn");
-        Tool(4.4f, -4f);
-        Do("call Svarka.SvarkaOff");
+        Weld(new Vector2(3.9f, -4.2f), new Vector2(4.4f, -4f));
         Assert.Same(robot, other.transform.parent);
 
         Do("call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.SaveRobotHolo", "wait 3");
@@ -257,10 +229,8 @@ public class WorkshopTests : PlayerFixture
         Parts[] parts = BringDown(0, 1);
         Place(Of(parts, Parts.PartType.Battery), 3.3f, -3.5f);
         Do("call UI.SwitchTools", "frames 1");
-        Tool(3.3f, -3.5f);
-        Do("call Svarka.SvarkaOn");
-        Tool(3.3f, -4.1f);
-        Do("call Svarka.SvarkaOff", "call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.CancelRobotHolo");
+        Weld(new Vector2(3.3f, -3.5f), new Vector2(3.3f, -4.1f));
+        Do("call HoloProject.StartRobotHolo", "wait 26", "call HoloProject.CancelRobotHolo");
         Assert.False(Find<HoloProject>().robotdataPanel.activeSelf);
         Assert.True(Gm().kran.isActive);
         Assert.True(Gm().ui.toolControls.activeSelf);
