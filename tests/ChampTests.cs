@@ -373,12 +373,13 @@ public class ChampTests : PlayerFixture
     }
 
     [Fact]
-    public void BetterPlacesWinMoreAndTheBestPlaceIsKept()
+    public void FirstPlaceWinsKitsAndAPartButNoBotsOrCoinsAndTheBestPlaceIsKept()
     {
         EnterConstruct();
-        int kits = Save().repairKits, parts = Save().myParts.Count;
+        int kits = Save().repairKits, parts = Save().myParts.Count, bots = Save().bots, coins = Save().coins;
         Do("call ChampConstruct.GetAwards 1");
         Assert.InRange(Save().repairKits - kits, 20, 29);
+        Assert.Equal(new[] { bots, coins }, new[] { Save().bots, Save().coins });
         Assert.Equal(parts + 1, Save().myParts.Count);
         Assert.InRange(Save().myParts.Last().id / 5, 0, 2);
         Assert.Equal(1, Save().champConstruct1);

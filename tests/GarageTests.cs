@@ -50,9 +50,9 @@ public class GarageTests : PlayerFixture
     [Fact]
     public void PartDisassemblyGivesATenthOfItsHealthInKits()
     {
-        Play("Garage", "call UI.OpenDisasPart 4 150", "tap disasPartYesButton");
-        Assert.Equal(115, Save().repairKits);
-        Assert.Equal(2, Count(4, 150f));
+        Play("Garage", "call UI.OpenDisasPart 2 92", "tap disasPartYesButton");
+        Assert.Equal(109, Save().repairKits);
+        Assert.Equal(2, Count(2, 92f));
     }
 
     [Fact]
@@ -96,10 +96,10 @@ public class GarageTests : PlayerFixture
         Assert.Equal(4, gm.svarka.project.GetComponentsInChildren<Parts>().Length);
     }
 
-    static void PutInTrash(double hours, int count)
+    static void PutInTrash(double hours, int count, int area = 1)
     {
         string stamp = DateTime.Now.AddHours(hours).ToString();
-        for (int i = 0; i < count; i++) Save().trash1.Add(stamp);
+        for (int i = 0; i < count; i++) new[] { Save().trash1, Save().trash2 }[area - 1].Add(stamp);
     }
 
     [Fact]
@@ -123,7 +123,7 @@ public class GarageTests : PlayerFixture
     }
 
     [Fact]
-    public void BotsComeBackFreeWhenTheirTimeIsUp()
+    public void BotsComeBackFreeWhenTheirTimeIsUpWithFindsOfTheirArea()
     {
         Play("Garage");
         PutInTrash(-0.001, 2);
@@ -131,6 +131,17 @@ public class GarageTests : PlayerFixture
         Assert.Empty(Save().trash1);
         Assert.Equal(75, Save().coins);
         Assert.Equal(6, Save().bots);
+
+        // each area's trash holds the first two of its three sets: ids 0-9 in area 1, 15-24 in area 2
+        foreach (int area in new[] { 1, 2 })
+        {
+            int known = Save().myParts.Count;
+            PutInTrash(-0.001, 20, area);
+            Do("call UI.OpenBots", "frames 2");
+            List<MyParts> found = Save().myParts.Skip(known).ToList();
+            Assert.NotEmpty(found);
+            Assert.All(found, p => Assert.InRange(p.id, (area - 1) * 15, (area - 1) * 15 + 9));
+        }
     }
 
     [Fact]

@@ -24,7 +24,9 @@ public class SceneTests : PlayerFixture
         Play("Loading", "wait 15");
         Loading loading = Find<Loading>();
         Assert.True(loading.anytouch.activeSelf);
-        Assert.Equal(back, loading.backMove);
+        // the truck rides to the far side, facing the way it goes: back to the garage it rides left
+        Assert.Equal(back ? -21.8f : 21.8f, loading.truck.position.x, 3);
+        Assert.Equal(back ? -1f : 1f, loading.truck.localScale.x);
         Assert.Equal(1f, loading.progressBar.fillAmount, 3);
         Assert.Contains("scene: Final", Do("click", "frames 5"));
     }
