@@ -291,7 +291,7 @@ namespace UnityEngine
         }
 
         /// <summary>What overlapped each trigger at the last frame's end.</summary>
-        internal static readonly Dictionary<Collider2D, List<Collider2D>> inside = new Dictionary<Collider2D, List<Collider2D>>();
+        internal static Dictionary<Collider2D, List<Collider2D>> inside = new Dictionary<Collider2D, List<Collider2D>>();
 
         /// <summary>
         /// Sends each enabled trigger's object OnTriggerExit2D for what stopped overlapping it since the
@@ -316,8 +316,7 @@ namespace UnityEngine
                 inside.TryGetValue(pair.Key, out List<Collider2D> before);
                 foreach (Collider2D c in pair.Value) if (before == null || !before.Contains(c)) Message(pair.Key, "OnTriggerEnter2D", c);
             }
-            inside.Clear();
-            foreach (KeyValuePair<Collider2D, List<Collider2D>> pair in now) inside[pair.Key] = pair.Value;
+            inside = now;
         }
 
         static void Message(Collider2D trigger, string name, Collider2D other)
