@@ -198,6 +198,11 @@ public static class Program
         if (type == typeof(string)) return text;
         if (type == typeof(bool)) return bool.Parse(text);
         if (type.IsEnum) return Enum.Parse(type, text);
+        if (type == typeof(Vector3))
+        {
+            float[] v = text.Trim('(', ')').Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(v[0], v[1], v[2]);
+        }
         return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 

@@ -160,8 +160,7 @@ public class BattleTests : PlayerFixture
         Assert.True(start.activeSelf);
 
         // where driving would have taken it; the stand-in moves nothing
-        Gm().player.wheelsCtrl.transform.position = new Vector3(6f, -3.5f, 0f);
-        Do("frames 1");
+        Do("set PlayerController.wheelsCtrl.transform.position (6, -3.5, 0)", "frames 1");
         Assert.False(start.activeSelf);
         Do("call UI.Runaway");
         Assert.Null(Save().activeRobot);
