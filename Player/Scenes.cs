@@ -92,10 +92,16 @@ public static partial class Scenes
     static void Loading()
     {
         Loading loading = Lay.Add<Loading>("Loading");
+        loading.truck = loading.transform;
+        BoxCollider2D reach = loading.gameObject.AddComponent<BoxCollider2D>();
+        reach.isTrigger = true;
+        reach.size = new Vector2(1f, 4.11f);
+        reach.offset = new Vector2(0f, -4.11f / 2f);
+        loading.crab = Lay.Obj("crab", null).transform;
         loading.anytouch = Lay.Hidden("anytouch", loading.transform);
         loading.dropClips = new AudioClip[3];
         loading.stones = new GameObject[3];
-        for (int i = 0; i < 3; i++) loading.stones[i] = Lay.Prefab("Stone" + i);
+        for (int i = 0; i < 3; i++) loading.stones[i] = Lay.Prefab("Stone" + i, typeof(PolygonCollider2D));
     }
 
     static void Final()

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,12 @@ public class SceneTests : PlayerFixture
         Assert.Equal(back ? -21.8f : 21.8f, loading.truck.position.x, 3);
         Assert.Equal(back ? -1f : 1f, loading.truck.localScale.x);
         Assert.Equal(1f, loading.progressBar.fillAmount, 3);
+        // the truck jumps on each stone ahead of it, switching its collider off, and the crab sets off after it
+        float ahead = back ? -1f : 1f;
+        PolygonCollider2D[] stones = Object.FindObjectsOfType<PolygonCollider2D>();
+        Assert.InRange(stones.Length, 3, 5);
+        Assert.All(stones.Where(s => s.transform.position.x * ahead > 0f), s => Assert.False(s.enabled));
+        Assert.Equal(stones.Any(s => !s.enabled) ? 21.8f * ahead : 0f, loading.crab.position.x, 3);
         Assert.Contains("scene: Final", Do("click", "frames 5"));
     }
 }
