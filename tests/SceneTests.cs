@@ -26,11 +26,11 @@ public class SceneTests : PlayerFixture
         Loading loading = Find<Loading>();
         Assert.True(loading.anytouch.activeSelf);
         // the truck rides to the far side, facing the way it goes: back to the garage it rides left
-        Assert.Equal(back ? -21.8f : 21.8f, loading.truck.position.x, 3);
-        Assert.Equal(back ? -1f : 1f, loading.truck.localScale.x);
+        float ahead = back ? -1f : 1f;
+        Assert.Equal(21.8f * ahead, loading.truck.position.x, 3);
+        Assert.Equal(ahead, loading.truck.localScale.x);
         Assert.Equal(1f, loading.progressBar.fillAmount, 3);
         // the truck jumps on each stone ahead of it, switching its collider off, and the crab sets off after it
-        float ahead = back ? -1f : 1f;
         PolygonCollider2D[] stones = Object.FindObjectsOfType<PolygonCollider2D>();
         Assert.InRange(stones.Length, 3, 5);
         Assert.All(stones.Where(s => s.transform.position.x * ahead > 0f), s => Assert.False(s.enabled));

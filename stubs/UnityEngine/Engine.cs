@@ -218,7 +218,7 @@ namespace UnityEngine
         /// <summary>Calls a message method if the behaviour has it; an IEnumerator result runs as a coroutine.</summary>
         internal static bool Call(MonoBehaviour target, string name, params object[] args)
         {
-            MethodInfo m = Method(target.GetType(), name, Array.ConvertAll(args, a => a.GetType()));
+            MethodInfo m = Method(target.GetType(), name, args.Length == 0 ? Type.EmptyTypes : Array.ConvertAll(args, a => a.GetType()));
             if (m == null) return false;
             try
             {
