@@ -115,7 +115,7 @@ public class ChampFight : MonoBehaviour
         newPlayer.otherHealth = gm.xml.tbotxml.activeRobot.otherHealth;
         
         //seams
-        newPlayer.seams = new Seams[gm.xml.tbotxml.activeRobot.seams.Length];
+        newPlayer.seams = new Seams[gm.xml.tbotxml.activeRobot.seams?.Length ?? 0];
         newPlayer.seams = gm.xml.tbotxml.activeRobot.seams;
         //ratings
         newPlayer.damageRating = gm.xml.tbotxml.activeRobot.damageRating;

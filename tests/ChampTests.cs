@@ -55,6 +55,17 @@ public class ChampTests : PlayerFixture
         Assert.Equal(0, Fight().spawnPoint.childCount);
     }
 
+    [Fact]
+    public void FightRegistersARobotSavedWithoutSeams()
+    {
+        Play("Map");
+        Find<XML>().tbotxml.myRobots[0].seams = null;
+        Do("call XML.Save");
+        EnterFight(1);
+        Assert.Equal(8, Fight().fighters.Count);
+        Assert.Null(Fight().fighters[0].seams);
+    }
+
     static float Health(EnemyController e) { return e.wheelsHealth + e.batteryHealth + e.gunHealth + e.shieldHealth + e.otherHealth; }
 
     [Fact]
