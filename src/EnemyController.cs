@@ -1195,7 +1195,7 @@ public class EnemyController : MonoBehaviour
 
         if (upliftModifier != 0)
         {
-            float upliftWearoff = 1 - upliftModifier / explosionRadius;
+            float upliftWearoff = upliftModifier / explosionRadius;
             Vector3 upliftForce = Vector2.up * explosionForce * upliftWearoff;
             upliftForce.z = 0;
             body.AddForce(upliftForce);

@@ -466,7 +466,7 @@ public class PlayerController : MonoBehaviour {
 
         if (upliftModifier != 0)
         {
-            float upliftWearoff = 1 - upliftModifier / explosionRadius;
+            float upliftWearoff = upliftModifier / explosionRadius;
             Vector3 upliftForce = Vector2.up * explosionForce * upliftWearoff;
             upliftForce.z = 0;
             body.AddForce(upliftForce);

@@ -31,6 +31,16 @@ public class BattleTests : PlayerFixture
         return line == null ? 0 : int.Parse(Regex.Match(line.text, @"\(x(\d+)\)").Groups[1].Value);
     }
 
+    /// <summary>A loose body with drag 1.5 to the right of the point, where a blast there lifts it as it pushes it away.</summary>
+    static Transform Crate(Vector3 beside)
+    {
+        GameObject crate = new GameObject("crate");
+        crate.AddComponent<BoxCollider2D>();
+        crate.AddComponent<Rigidbody2D>().drag = 1f;
+        crate.transform.position = beside + new Vector3(1.5f, 0f, 0f);
+        return crate.transform;
+    }
+
     [Fact]
     public void ShootingDownRobotTurretAndBaseWinsAndLeadsHome()
     {
@@ -96,9 +106,12 @@ public class BattleTests : PlayerFixture
     {
         Choose(44, part: true);
         Fight("Battle44");
+        Transform crate = Crate(Gm().player.wheelsCtrl.transform.position);
+        float ground = crate.position.y;
         Do("wait 6");
         Manager gm = Gm();
         Assert.True(gm.player.wheelsCtrl == null);
+        Assert.True(crate.position.y > ground);
         Assert.Null(Save().activeRobot);
         Assert.False(gm.ui.robotControls.activeSelf);
         // WheelsDie dropped the gun and the battery with their health; the crab may have them by now
@@ -197,6 +210,8 @@ public class BattleTests : PlayerFixture
         Fight("Battle11");
         Manager gm = Gm();
         EnemyController enemy = gm.enemy;
+        Transform crate = Crate(enemy.wheelsCtrl.transform.position);
+        float ground = crate.position.y;
         Do("axis Vertical 0.3", "call PlayerController.RobotShootOn", "wait 1.5");
         Assert.True(enemy.wheelsHealth < 120f);
         Assert.True(gm.ui.enemySliderPanel.activeSelf);
@@ -205,6 +220,7 @@ public class BattleTests : PlayerFixture
 
         Do("wait 4", "axis Vertical 0");
         Assert.True(enemy.wheelsHealth <= 0f);
+        Assert.True(crate.position.y > ground);
         Assert.Equal(0f, enemy.batteryHealth);
         Assert.False(gm.ui.enemySlider.gameObject.activeSelf);
         Assert.Equal(new[] { "1:90", "3:120" }, Tagged("DroppedPart").Where(p => p.transform.position.x > 4f).Select(p => p.partID + ":" + p.health).OrderBy(s => s));
