@@ -28,7 +28,7 @@ public class Manager : MonoBehaviour
         kran.kranRB.isKinematic = true;
         BaseData basedata = new BaseData();
 
-        if (xml.isLoaded) xml.Load();
+        if (!xml.isLoaded) xml.Load();
 
         if (win)
         {

@@ -135,8 +135,10 @@ public class BattleTests : PlayerFixture
     {
         Choose(11);
         Fight("Battle11");
-        Do("call PlayerController.RobotShootOn", "wait 2", "call UI.Runaway");
+        // a count changed in memory since the last save is not lost to it
+        Do("call PlayerController.RobotShootOn", "wait 2", "set XML.tbotxml.repairKits 7", "call UI.Runaway");
         Manager gm = Gm();
+        Assert.Equal(7, Save().repairKits);
         BaseData saved = Save().bases1[0];
         Assert.True(saved.isActive);
         Assert.True(gm.enemy.batteryHealth < 90f);
