@@ -38,7 +38,7 @@ public class Story : MonoBehaviour {
     void NextSlide() {
         currentSlide += 1;
         // Slides 0..5 need six entries in slides and locale keys story0..story5, and the click
-        // after slide 5 starts loading.
+        // after slide 5 starts loading; later clicks do nothing.
         if (currentSlide <= 5) {
             slides[currentSlide - 1].SetActive(false);
             slides[currentSlide].SetActive(true);
@@ -63,7 +63,7 @@ public class Story : MonoBehaviour {
                     break;
             }
         }
-        else {
+        else if (currentSlide == 6) {
             loadConsole.text += Locale.GetDescription("loading").ToUpper() + "...";
             anim.SetTrigger("Loading");
             StartCoroutine("Loading");

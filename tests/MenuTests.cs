@@ -20,6 +20,9 @@ public class MenuTests : PlayerFixture
         Story story = Find<Story>();
         for (int i = 0; i < 20 && story.loadConsole.text == ""; i++) Do("click", "frames 1");
         Assert.True(story.slides[5].activeSelf);
+        string loading = story.loadConsole.text;
+        Do("click", "frames 1");
+        Assert.Equal(loading, story.loadConsole.text);
         Assert.Contains("scene: Garage", Do("wait 6"));
 
         string later = Play("MainMenu", "call MainMenu.StartGame", "wait 6");
