@@ -62,7 +62,7 @@ public class Svarka : MonoBehaviour
 				{
 					svarkaBase.position = new Vector2(Mathf.Clamp(svarkaBase.position.x + moveSpeed *
 						Vector2.Distance(svarkaBase.position, new Vector2(6.2008f, svarkaBase.position.y)) * 1 *
-						Time.deltaTime, minX, maxX), svarkaBase.position.y);
+						Time.deltaTime, minX, 6.2008f), svarkaBase.position.y);
 				}
 				else
 				{

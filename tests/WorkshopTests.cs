@@ -76,6 +76,11 @@ public class WorkshopTests : PlayerFixture
         Do("call UI.SwitchTools");
         Assert.True(Gm().kran.isActive);
         Assert.False(Gm().svarka.enabled);
+
+        // home lies beyond the class's own limit of the welder's reach
+        Do("set Svarka.maxX 1.88", "call Svarka.Return", "wait 4");
+        Assert.False(Gm().svarka.enabled);
+        Assert.Equal(6.2008f, Gm().svarka.svarkaBase.position.x, 1);
     }
 
     [Fact]
