@@ -26,7 +26,7 @@ public class EnemyBullet : MonoBehaviour
 				PlayerController player = hit.collider.gameObject.GetComponentInParent<PlayerController>();
 				if (player)
 				{
-					player.TakeDamage(parts.partType, damage, true, Vector2.left - (Vector2)transform.position);
+					player.TakeDamage(parts.partType, damage, true, transform.right * -1);
 				}
 			}
 			destroyPosX = hit.point.x;
