@@ -32,7 +32,7 @@ public class XML : MonoBehaviour {
 		cryptic.IV = Encoding.ASCII.GetBytes(key);
 
 		ICryptoTransform encryptor = cryptic.CreateEncryptor();
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			using (FileStream reader = new FileStream (Application.dataPath + "/" + path, FileMode.Create, FileAccess.Write)) {
 					using (CryptoStream cryptoStream = new CryptoStream (reader, encryptor, CryptoStreamMode.Write)) {
 						xml.Serialize (cryptoStream, tbotxml);
@@ -58,7 +58,7 @@ public class XML : MonoBehaviour {
 		cryptic.IV = Encoding.ASCII.GetBytes(key);
 
 		ICryptoTransform decrytor = cryptic.CreateDecryptor();
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			if (File.Exists (Application.dataPath + "/" + path)) {
 				using (FileStream reader = new FileStream (Application.dataPath + "/" + path, FileMode.Open, FileAccess.Read)) {
 					using (CryptoStream cryptoStream = new CryptoStream (reader, decrytor, CryptoStreamMode.Read)) {
@@ -217,7 +217,7 @@ public class XML : MonoBehaviour {
 		tbotxml.myRobots.Add (newRobot);
 
 		Texture2D ava = Resources.Load<Texture2D> ("B79DA73F02443D9C18B393FB9D845A78");
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			File.WriteAllBytes (Application.dataPath + "/B79DA73F02443D9C18B393FB9D845A78.png", ava.EncodeToPNG());
 		}
 		else {
@@ -677,7 +677,7 @@ public class XML : MonoBehaviour {
 	}
 
 	public void SaveAvatar(Texture2D tex, string fileName) {
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			File.WriteAllBytes (Application.dataPath + "/" + fileName + ".png", tex.EncodeToPNG());
 		}
 		else {
@@ -687,7 +687,7 @@ public class XML : MonoBehaviour {
 
 	public Sprite LoadAvatar(string fileName) {
 		string path = string.Empty;
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			path = Application.dataPath + "/" + fileName + ".png";
 		}
 		else {
@@ -706,7 +706,7 @@ public class XML : MonoBehaviour {
 
 	public Texture2D LoadAvatarTexture(string fileName) {
 		string path = string.Empty;
-		if (Application.platform != RuntimePlatform.IPhonePlayer) {
+		if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android) {
 			path = Application.dataPath + "/" + fileName + ".png";
 		}
 		else {
