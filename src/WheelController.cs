@@ -181,7 +181,7 @@ public class WheelController : MonoBehaviour {
 					playerCtrl.sound.PlayOneShot (playerCtrl.meleeSound);
 				}
 			}	
-		} else {
+		} else if (isEnemy) {
 			if (collision.gameObject.layer == 11) {
 				float relSpeed = wheelRB.velocity.sqrMagnitude - collision.rigidbody.velocity.sqrMagnitude;
 				if (relSpeed > 0) {
