@@ -536,6 +536,7 @@ public class Manager : MonoBehaviour
             _2dxFX_BurningFX[] sparks = player.GetComponentsInChildren<_2dxFX_BurningFX>();
 
             if (sparks.Length > 0) xml.tbotxml.activeRobot.seams = new Seams[sparks.Length];
+            else xml.tbotxml.activeRobot.seams = null;
 
             for (int i = 0; i < sparks.Length; i++)
             {
