@@ -1188,7 +1188,7 @@ public class EnemyController : MonoBehaviour
     void AddExplosionForce(Rigidbody2D body, float explosionForce, Vector3 explosionPosition, float explosionRadius, float upliftModifier = 0)
     {
         Vector3 dir = body.transform.position - explosionPosition;
-        float wearoff = 1 - (dir.magnitude / explosionRadius);
+        float wearoff = Mathf.Clamp01(1 - (dir.magnitude / explosionRadius));
         Vector3 baseForce = dir.normalized * explosionForce * wearoff;
         baseForce.z = 0;
         body.AddForce(baseForce);

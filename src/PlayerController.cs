@@ -458,7 +458,7 @@ public class PlayerController : MonoBehaviour {
         // Example: with radius 3 and a body 1.5 away, wearoff is 0.5, so a force of 500 becomes
         // 250 along the line away from the blast. A body at the exact centre gets no base push.
         var dir = (body.transform.position - explosionPosition);
-        float wearoff = 1 - (dir.magnitude / explosionRadius);
+        float wearoff = Mathf.Clamp01(1 - (dir.magnitude / explosionRadius));
         Vector3 baseForce = dir.normalized * explosionForce * wearoff;
         baseForce.z = 0;
         // Uses the default force mode, applied over one step rather than as an impulse.
