@@ -31,7 +31,7 @@ public class BattleTests : PlayerFixture
         return line == null ? 0 : int.Parse(Regex.Match(line.text, @"\(x(\d+)\)").Groups[1].Value);
     }
 
-    /// <summary>A loose body with drag 1.5 to the right of the point, where a blast there lifts it as it pushes it away.</summary>
+    /// <summary>A loose body with drag, 1.5 to the right of the point, where a blast there lifts it as it pushes it away.</summary>
     static Transform Crate(Vector3 beside)
     {
         GameObject crate = new GameObject("crate");
