@@ -48,8 +48,9 @@ namespace DigitalRuby.RainMaker
                 // so changes ease out.
                 float newV = Mathf.Lerp(AudioSource.volume, TargetVolume, Time.deltaTime);
                 AudioSource.volume = newV;
-                // The source stops only once the lerped volume is exactly zero.
-                if (newV == 0.0f)
+                // The lerp never reaches zero exactly, so a fade-out stops the source once the
+                // volume is close to it.
+                if (TargetVolume == 0.0f && newV < 0.01f)
                 {
                     AudioSource.Stop();
                 }
