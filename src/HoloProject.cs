@@ -359,6 +359,7 @@ public class HoloProject : MonoBehaviour
 
         _alpha.a = 1;
         holoLightSR.color = _alpha;
+        holoLight.SetActive(true);
         for (int i = 0; i < 20; i++) 
         {
             yield return new WaitForEndOfFrame();
