@@ -107,26 +107,26 @@ public class Manager : MonoBehaviour
 
             if (awardrepairkits > 0)
             {
-                GameObject trik = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
-                trik.GetComponent<Text>().text = "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + awardrepairkits + ")</color>";
+                GameObject award = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
+                award.GetComponent<Text>().text = "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + awardrepairkits + ")</color>";
             }
 
             if (awardcoins > 0)
             {
-                GameObject trik = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
-                trik.GetComponent<Text>().text = "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + awardcoins + ")</color>";
+                GameObject award = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
+                award.GetComponent<Text>().text = "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + awardcoins + ")</color>";
             }
 
             if (awardtrashbots > 0)
             {
-                GameObject trik = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
-                trik.GetComponent<Text>().text = "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + awardtrashbots + ")</color>";
+                GameObject award = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
+                award.GetComponent<Text>().text = "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + awardtrashbots + ")</color>";
             }
 
             for (int i = 0; i < parts.Count; i++)
             {
-                GameObject trik = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
-                trik.GetComponent<Text>().text = "<color=#FDA439>" + Locale.GetDescription("itemname" + parts[i]) + "</color>";
+                GameObject award = Instantiate(ui.botsAwardItem, ui.botsAwardContent);
+                award.GetComponent<Text>().text = "<color=#FDA439>" + Locale.GetDescription("itemname" + parts[i]) + "</color>";
 
                 float h = Helpers.GetMaxHealth(parts[i]);
                 xml.MyPartsAdd(parts[i], Random.Range(h / 10, h / 2), 1);
@@ -552,42 +552,42 @@ public class Manager : MonoBehaviour
                 xml.tbotxml.activeRobot.seams[i].seamScale = sparks[i].transform.localScale;
             }
 
-            Vector3 wheelsPos = Vector3.zero;
+            Vector3 center = Vector3.zero;
             int count = 0;
 
             if (player.wheelsCtrl != null)
             {
-                wheelsPos += player.wheelsCtrl.transform.position;
+                center += player.wheelsCtrl.transform.position;
                 count++;
             }
 
             if (player.gunCtrl != null)
             {
-                wheelsPos += player.gunCtrl.transform.position;
+                center += player.gunCtrl.transform.position;
                 count++;
             }
 
             if (player.shieldCtrl != null)
             {
-                wheelsPos += player.shieldCtrl.transform.position;
+                center += player.shieldCtrl.transform.position;
                 count++;
             }
 
             if (player.batteryCtrl != null)
             {
-                wheelsPos += player.batteryCtrl.transform.position;
+                center += player.batteryCtrl.transform.position;
                 count++;
             }
 
             if (player.otherCtrl != null)
             {
-                wheelsPos += player.otherCtrl.transform.position;
+                center += player.otherCtrl.transform.position;
                 count++;
             }
 
-            wheelsPos /= count;
-            wheelsPos.z = -1f;
-            rttCamera.position = wheelsPos;
+            center /= count;
+            center.z = -1f;
+            rttCamera.position = center;
             rttCamera.gameObject.SetActive(true);
 
             xml.SaveAvatar(xml.GetAvatar(rttCamera.GetComponent<Camera>()), xml.tbotxml.activeRobot.avaFile);
