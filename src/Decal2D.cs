@@ -12,10 +12,10 @@ public class Decal2D : MonoBehaviour
 			spriteMask = target.gameObject.AddComponent<SpriteMask>();
 		if (!spriteMask.sprite)
 			spriteMask.sprite = target.sprite;
-		GameObject original = new GameObject();
-		original.name = "Decal";
-		original.transform.parent = target.gameObject.transform;
-		SpriteRenderer spriteRenderer = original.AddComponent<SpriteRenderer>();
+		GameObject decal = new GameObject();
+		decal.name = "Decal";
+		decal.transform.parent = target.gameObject.transform;
+		SpriteRenderer spriteRenderer = decal.AddComponent<SpriteRenderer>();
 		spriteRenderer.sprite = sprite;
 		spriteRenderer.sortingOrder = target.sortingOrder + 1;
 		spriteRenderer.sortingLayerID = target.sortingLayerID;
@@ -24,9 +24,8 @@ public class Decal2D : MonoBehaviour
 		Bounds bounds = target.bounds;
 		float x = Random.Range(bounds.min.x, bounds.max.x);
 		float y = Random.Range(bounds.min.y, bounds.max.y);
-		Transform transform = original.transform;
-		transform.position = new Vector3(x, y, 0);
-		transform.rotation = Quaternion.Euler(0, 0, (float)Random.Range(0, 360));
-		transform.localScale = Vector3.one * Random.Range(0.51f, 1.51f);
+		decal.transform.position = new Vector3(x, y, 0);
+		decal.transform.rotation = Quaternion.Euler(0, 0, Random.Range(0, 360));
+		decal.transform.localScale = Vector3.one * Random.Range(0.51f, 1.51f);
 	}
 }

@@ -82,7 +82,7 @@ public class HoloProject : MonoBehaviour
         }
 		if (testingGun && gunCtrl)
 		{
-            Vector3 dir = new Vector3(25.65f, -2.3f, 0) - (Vector3)gunCtrl.rotator.position;
+            Vector3 dir = new Vector3(25.65f, -2.3f, 0) - gunCtrl.rotator.position;
             dir.Normalize();
             var rot = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
             gunCtrl.rotator.rotation = Quaternion.Slerp(gunCtrl.rotator.rotation, Quaternion.Euler(0, 0, rot + 180), Time.deltaTime * 2);
@@ -411,14 +411,12 @@ public class HoloProject : MonoBehaviour
 		if (otherPart) {totalweight += otherPart.weight;}
         weightRating.text = totalweight.ToString("F0");
 
-        float speeds = wheelsPart.speed / totalweight;
-        speedRating.text = speeds.ToString("F0");
+        speedRating.text = (wheelsPart.speed / totalweight).ToString("F0");
 
 		if (gunPart)
 		{
             damageRating.text = gunPart.damage.ToString("F0");
-            float speedss = 60/ gunPart.firerate;
-			firerateRating.text = speedss.ToString("F0");
+			firerateRating.text = (60 / gunPart.firerate).ToString("F0");
 			distanceRating.text = gunPart.distance.ToString("F0");
 		}
 		else 

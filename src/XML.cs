@@ -697,8 +697,7 @@ public class XML : MonoBehaviour {
 		byte[] data = File.ReadAllBytes (path);
 		Texture2D tex = new Texture2D (2, 2);
 		if (tex.LoadImage (data)) {
-			Sprite s = Sprite.Create (tex, new Rect (0f, 0f, tex.width, tex.height), new Vector2 (0.5f,0.5f), 100);
-			return s;
+			return Sprite.Create (tex, new Rect (0f, 0f, tex.width, tex.height), new Vector2 (0.5f,0.5f), 100);
 		} else {
 			return null;
 		}
