@@ -557,7 +557,7 @@ public class ChampConstruct : MonoBehaviour {
             }
 		}
 		int itemID = Helpers.GetChampAward(areaID, totalPlace, "Construct");
-		if (itemID != 5000) {
+		if (itemID != Helpers.NoPart) {
 			completeAwards.text += "<color=#FDA439>" + Locale.GetDescription("itemname" + itemID) + "</color>";
 			gm.xml.MyPartsAdd(itemID, Helpers.GetMaxHealth(itemID), 1);
 		}

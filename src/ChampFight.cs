@@ -1178,7 +1178,7 @@ public class ChampFight : MonoBehaviour
 
             int awardid = 0;
             awardid = Helpers.GetChampAward(areaID, round, "Fight");
-            if (awardid != 5000)
+            if (awardid != Helpers.NoPart)
             {
                 completeAwards.text += "<color=#FDA439>" + Locale.GetDescription("itemname" + awardid) + "</color>";
                 gm.xml.MyPartsAdd(awardid, Helpers.GetMaxHealth(awardid), 1);
@@ -1272,7 +1272,7 @@ public class ChampFight : MonoBehaviour
 
         int awardid = 0;
         awardid = Helpers.GetChampAward(areaID, round, "Fight");
-        if (awardid != 5000)
+        if (awardid != Helpers.NoPart)
         {
             completeAwards.text += "<color=#FDA439>" + Locale.GetDescription("itemname" + awardid) + "</color>";
             gm.xml.MyPartsAdd(awardid, Helpers.GetMaxHealth(awardid), 1);

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class Helpers {
 
-	const int NoPart = 5000;
+	public const int NoPart = 5000;
 
 	// set 0 figures by type: wheels, battery, shield, gun, other
 	static readonly float[] baseHealth = { 200f, 150f, 150f, 200f, 150f };

@@ -96,7 +96,7 @@ public class Manager : MonoBehaviour
             {
 
                 rnd = Helpers.GetTrashAward(basenum);
-                if (rnd != 5000)
+                if (rnd != Helpers.NoPart)
                     parts.Add(rnd);
             }
 

@@ -505,7 +505,7 @@ public class UI : MonoBehaviour
             trash.Remove(timeStamp);
             save.bots++;
             int found = Helpers.GetTrashAward(area);
-            if (found != 5000)
+            if (found != Helpers.NoPart)
             {
                 float h = Helpers.GetMaxHealth(found);
                 gm.xml.MyPartsAdd(found, UnityEngine.Random.Range(h / 10, h / 2), 1);
