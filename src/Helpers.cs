@@ -71,8 +71,8 @@ public static class Helpers {
 	}
 
 	/// <summary>A random part of the area's sets, as the bases' wreckage holds.</summary>
-	public static int GetDroppedPart (int tier) {
-		return AreaSet (tier, 1f) * 5 + Random.Range (0, 5);
+	public static int GetDroppedPart (int area) {
+		return AreaSet (area, 1f) * 5 + Random.Range (0, 5);
 	}
 
 	/// <summary>A random part of that type from the area's sets.</summary>
