@@ -349,8 +349,8 @@ public class ChampConstruct : MonoBehaviour {
 		rttCamera.gameObject.SetActive(true);
 		taskAva.sprite = Sprite.Create(project.ava, new Rect(0f, 0f, project.ava.width, project.ava.height), new Vector2(0.5f, 0.5f), 100f);
 		//убирает лишнее и рандомно заполняет точки
-		foreach (Transform add in dropPointCenter) {
-			Destroy(add.gameObject);
+		foreach (Transform child in dropPointCenter) {
+			Destroy(child.gameObject);
 		}
 		Instantiate(gm.parts[project.parts[0].id], dropPointCenter.position, Quaternion.identity, dropPointCenter);
 		for (int c = 1; c < project.parts.Count; c++) {
@@ -494,8 +494,8 @@ public class ChampConstruct : MonoBehaviour {
 		resultAva.sprite = Sprite.Create(avaCopy, new Rect(0f, 0f, avaCopy.width, avaCopy.height), new Vector2(0.5f, 0.5f), 100f);
 		//ОЧИЩАЕТ ПОЛЕ
 		if (gm.svarka.project != null) {
-			foreach (Transform add in gm.svarka.project) {
-				Destroy(add.gameObject);
+			foreach (Transform child in gm.svarka.project) {
+				Destroy(child.gameObject);
 			}
 		}
 		GameObject[] projectparts = GameObject.FindGameObjectsWithTag("Part");
@@ -528,11 +528,11 @@ public class ChampConstruct : MonoBehaviour {
     }
 
     public void GetAwards (int totalPlace) {
-		float cA = ((8 - totalPlace) / 7f); //средняя степень успеха
+		float successRate = ((8 - totalPlace) / 7f); //средняя степень успеха
 		champBlock.SetActive(false);
 		completePlace.text = totalPlace + " " + Locale.GetDescription("champPlace");
 		completeAwards.text = string.Empty;
-		if (totalPlace > 3 && Random.value <= cA) { //вероятность получить трашеры чем лучше - тем выше
+		if (totalPlace > 3 && Random.value <= successRate) { //вероятность получить трашеры чем лучше - тем выше
 			int awardBots = 0;
 			awardBots = Random.Range(1, areaID * 3);
 			if (awardBots > 0) {
@@ -540,7 +540,7 @@ public class ChampConstruct : MonoBehaviour {
                 gm.xml.tbotxml.bots += awardBots;
 			}
 		}
-		if (Random.value <= cA) {
+		if (Random.value <= successRate) {
 			int awardKits = 0;
 			awardKits = Random.Range(20, areaID * 30);
 			if (awardKits > 0) {
@@ -548,7 +548,7 @@ public class ChampConstruct : MonoBehaviour {
                 gm.xml.tbotxml.repairKits += awardKits;
             }
 		}
-		if (totalPlace > 3 && Random.value <= cA) {
+		if (totalPlace > 3 && Random.value <= successRate) {
 			int awardCoins = 0;
 			awardCoins = Random.Range(30, areaID * 50);
 			if (awardCoins > 0) {

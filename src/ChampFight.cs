@@ -161,28 +161,28 @@ public class ChampFight : MonoBehaviour
             project.parts.Add(new ChampConstruct.ProjectParts() { id = Helpers.GetFighterPartID(areaID, Parts.PartType.Wheels), partType = Parts.PartType.Wheels });
             for (int j = 0; j < 5; j++)
             {
-                var temp = Random.value;
-                if(temp > 0.5f)
+                var chance = Random.value;
+                if(chance > 0.5f)
                 {
-                    if(temp > 0.6f && !haveBattery)
+                    if(chance > 0.6f && !haveBattery)
                     {
                         project.parts.Add(new ChampConstruct.ProjectParts() { id = Helpers.GetFighterPartID(areaID, Parts.PartType.Battery), partType = Parts.PartType.Battery });
                         haveBattery = true;
                     }
 
-                    if (temp > 0.7f && !haveShield)
+                    if (chance > 0.7f && !haveShield)
                     {
                         project.parts.Add(new ChampConstruct.ProjectParts() { id = Helpers.GetFighterPartID(areaID, Parts.PartType.Shield), partType = Parts.PartType.Shield });
                         haveShield = true;
                     }
 
-                    if (temp > 0.8f && !haveGun)
+                    if (chance > 0.8f && !haveGun)
                     {
                         project.parts.Add(new ChampConstruct.ProjectParts() { id = Helpers.GetFighterPartID(areaID, Parts.PartType.Gun), partType = Parts.PartType.Gun });
                         haveGun = true;
                     }
 
-                    if (temp > 0.9f && !haveOther)
+                    if (chance > 0.9f && !haveOther)
                     {
                         project.parts.Add(new ChampConstruct.ProjectParts() { id = Helpers.GetFighterPartID(areaID, Parts.PartType.Other), partType = Parts.PartType.Other });
                         haveOther = true;
@@ -1153,27 +1153,27 @@ public class ChampFight : MonoBehaviour
         {
             completePlace.text = Locale.GetDescription("champComplete" + round);
             completeAwards.text = string.Empty;
-            var tempchance = 0;
-            tempchance = Random.Range(1, areaID * 3);
-            if (tempchance > 0)
+            var amount = 0;
+            amount = Random.Range(1, areaID * 3);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.bots += tempchance;
+                completeAwards.text += "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.bots += amount;
             }
 
-            tempchance = 0;
-            tempchance = Random.Range(20, areaID * 30);
-            if (tempchance > 0)
+            amount = 0;
+            amount = Random.Range(20, areaID * 30);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.repairKits += tempchance;
+                completeAwards.text += "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.repairKits += amount;
             }
-            tempchance = 0;
-            tempchance = Random.Range(30, areaID * 50);
-            if (tempchance > 0)
+            amount = 0;
+            amount = Random.Range(30, areaID * 50);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.coins += tempchance;
+                completeAwards.text += "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.coins += amount;
             }
 
             int awardid = 0;
@@ -1236,37 +1236,37 @@ public class ChampFight : MonoBehaviour
         completePlace.text = Locale.GetDescription("champComplete" + round);
         completeAwards.text = string.Empty;
         
-        var tempchance = 0;
+        var amount = 0;
         if (Random.value <= 0.25f * round)
         {
-            tempchance = 0;
-            tempchance = Random.Range(0, areaID);
-            if (tempchance > 0)
+            amount = 0;
+            amount = Random.Range(0, areaID);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.bots += tempchance;
+                completeAwards.text += "<color=#1DF591>" + Locale.GetDescription("trashbots") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.bots += amount;
             }
         }
         
         if (Random.value <= 0.25f * round)
         {
-            tempchance = 0;
-            tempchance = Random.Range(3, areaID * 15);
-            if (tempchance > 0)
+            amount = 0;
+            amount = Random.Range(3, areaID * 15);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.repairKits += tempchance;
+                completeAwards.text += "<color=#92DDFF>" + Locale.GetDescription("repairkits") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.repairKits += amount;
             }
         }
 
         if (Random.value <= 0.25f * round)
         {
-            tempchance = 0;
-            tempchance = Random.Range(5, areaID * 15);
-            if (tempchance > 0)
+            amount = 0;
+            amount = Random.Range(5, areaID * 15);
+            if (amount > 0)
             {
-                completeAwards.text += "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + tempchance + ")</color>\r\n";
-                gm.xml.tbotxml.coins += tempchance;
+                completeAwards.text += "<color=#FFC500>" + Locale.GetDescription("coins") + " (x" + amount + ")</color>\r\n";
+                gm.xml.tbotxml.coins += amount;
             }
         }
 
