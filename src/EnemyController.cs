@@ -420,17 +420,17 @@ public class EnemyController : MonoBehaviour
                             enemyBullet.damage = damage / 3;
                             enemyBullet.distance = shootDistance;
 
-                            float trail2Pos = Random.Range(10.1f, 25.1f);
-                            gunCtrl.trail2.localRotation = Quaternion.Euler(-trail2Pos, 0, 0);
+                            float trail2Angle = Random.Range(10.1f, 25.1f);
+                            gunCtrl.trail2.localRotation = Quaternion.Euler(-trail2Angle, 0, 0);
 
-                            EnemyBullet enemyBullet2 = Instantiate(bullet, gunCtrl.bulletPoint.position, Quaternion.Euler(0, 0, gunCtrl.dulo.rotation.eulerAngles.z - trail2Pos)).GetComponent<EnemyBullet>();
+                            EnemyBullet enemyBullet2 = Instantiate(bullet, gunCtrl.bulletPoint.position, Quaternion.Euler(0, 0, gunCtrl.dulo.rotation.eulerAngles.z - trail2Angle)).GetComponent<EnemyBullet>();
                             enemyBullet2.damage = damage / 3;
                             enemyBullet2.distance = shootDistance;
 
-                            float trail3Pos = Random.Range(10.1f, 25.1f);
-                            gunCtrl.trail3.localRotation = Quaternion.Euler(trail3Pos, 0, 0);
+                            float trail3Angle = Random.Range(10.1f, 25.1f);
+                            gunCtrl.trail3.localRotation = Quaternion.Euler(trail3Angle, 0, 0);
 
-                            EnemyBullet enemyBullet3 = Instantiate(bullet, gunCtrl.bulletPoint.position, Quaternion.Euler(0, 0, gunCtrl.dulo.rotation.eulerAngles.z + trail3Pos)).GetComponent<EnemyBullet>();
+                            EnemyBullet enemyBullet3 = Instantiate(bullet, gunCtrl.bulletPoint.position, Quaternion.Euler(0, 0, gunCtrl.dulo.rotation.eulerAngles.z + trail3Angle)).GetComponent<EnemyBullet>();
                             enemyBullet3.damage = damage / 3;
                             enemyBullet3.distance = shootDistance;
                         }

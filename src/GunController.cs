@@ -82,15 +82,15 @@ public class GunController : MonoBehaviour
             go1.damage = damage / 3;
             go1.distance = shootDistance;
 
-            float rad = Random.Range(10.1f, 25.1f);
-            trail2.localRotation = Quaternion.Euler(-rad, 0, 0);
-            Bullet go2 = GameObject.Instantiate(bullet, bulletPoint.position, Quaternion.Euler(0, 0, dulo.rotation.eulerAngles.z - rad)).GetComponent<Bullet>();
+            float trail2Angle = Random.Range(10.1f, 25.1f);
+            trail2.localRotation = Quaternion.Euler(-trail2Angle, 0, 0);
+            Bullet go2 = GameObject.Instantiate(bullet, bulletPoint.position, Quaternion.Euler(0, 0, dulo.rotation.eulerAngles.z - trail2Angle)).GetComponent<Bullet>();
             go2.damage = damage / 3;
             go2.distance = shootDistance;
 
-            float rad2 = Random.Range(10.1f, 25.1f);
-            trail3.localRotation = Quaternion.Euler(rad2, 0, 0);
-            Bullet go3 = GameObject.Instantiate(bullet, bulletPoint.position, Quaternion.Euler(0, 0, dulo.rotation.eulerAngles.z + rad2)).GetComponent<Bullet>();
+            float trail3Angle = Random.Range(10.1f, 25.1f);
+            trail3.localRotation = Quaternion.Euler(trail3Angle, 0, 0);
+            Bullet go3 = GameObject.Instantiate(bullet, bulletPoint.position, Quaternion.Euler(0, 0, dulo.rotation.eulerAngles.z + trail3Angle)).GetComponent<Bullet>();
             go3.damage = damage / 3;
             go3.distance = shootDistance;
         }
