@@ -173,9 +173,9 @@ public class WheelController : MonoBehaviour {
 					if (!p) {
 						p = collision.gameObject.GetComponentInParent<Parts> ();
 					}
-					EnemyController col = collision.gameObject.GetComponentInParent<EnemyController> ();
-					if (col) {
-						col.TakeDamage (p.partType, relSpeed, true, transform.position - Vector3.left);
+					EnemyController enemy = collision.gameObject.GetComponentInParent<EnemyController> ();
+					if (enemy) {
+						enemy.TakeDamage (p.partType, relSpeed, true, transform.position - Vector3.left);
 					}
 					Instantiate (playerCtrl.iskri, collision.contacts [0].point, Quaternion.identity);
 					playerCtrl.sound.PlayOneShot (playerCtrl.meleeSound);
@@ -189,9 +189,9 @@ public class WheelController : MonoBehaviour {
 					if (!p) {
 						p = collision.gameObject.GetComponentInParent<Parts> ();
 					}
-					PlayerController col = collision.gameObject.GetComponentInParent<PlayerController> ();
-					if (col) {
-						col.TakeDamage (p.partType, relSpeed, true, Vector3.left - transform.position);
+					PlayerController player = collision.gameObject.GetComponentInParent<PlayerController> ();
+					if (player) {
+						player.TakeDamage (p.partType, relSpeed, true, Vector3.left - transform.position);
 					}
 					Instantiate (enemyCtrl.iskri, collision.contacts [0].point, Quaternion.identity);
 					enemyCtrl.sound.PlayOneShot (enemyCtrl.meleeSound);
