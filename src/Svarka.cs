@@ -237,11 +237,11 @@ public class Svarka : MonoBehaviour
 			{
 				if (firstObject.GetComponent<PolygonCollider2D>().Distance(secondObject.GetComponent<PolygonCollider2D>()).distance <= 0.01f)
 				{
-					var seam_0 = Instantiate(seam, startseamPoint, Quaternion.identity).GetComponent<SpriteRenderer>();
-					var seam_0_tr = seam_0.gameObject.transform;
-					seam_0.size = new Vector2(Vector2.Distance(startseamPoint, endseamPoint) / seam_0_tr.localScale.x, seam_0.size.y);
-					seam_0_tr.right = endseamPoint - startseamPoint;
-					seam_0_tr.parent = firstObject.transform;
+					var seamSpr = Instantiate(seam, startseamPoint, Quaternion.identity).GetComponent<SpriteRenderer>();
+					var seamTr = seamSpr.gameObject.transform;
+					seamSpr.size = new Vector2(Vector2.Distance(startseamPoint, endseamPoint) / seamTr.localScale.x, seamSpr.size.y);
+					seamTr.right = endseamPoint - startseamPoint;
+					seamTr.parent = firstObject.transform;
 
 					if (!project)
 					{
